@@ -21,7 +21,7 @@ namespace DalleRex.DataBaseLibrary
         internal const string FS_ROOT = "PWFSML";
         internal const string FS_TREE = "Tree";
         internal const string FS_GROUP = "Group";
-        internal const string FS_SUBGROUP = "SubGroup";
+        internal const string FS_SUBGROUP = "Sub_Group";
         internal const string FS_SITE = "Site";
         internal const string FS_FAMILY = "loggerfamily";
         internal const string FS_ID = "id";

@@ -72,6 +72,7 @@ namespace DalleRex.DataBaseLibrary
         private DalleRex.CommonData.PWObject.RecurseObjectsHandler m_OnRegularNodeCheckObjectsHandler;
         private object m_objOnRegularNodeCheckObjectsData;
         private EventHandler m_OnRegularNodeCheckFinishedHandler;
+        private System.Threading.Timer m_objRegularNodeCheckTimer;
 
         private List<DynamicGroup> m_Views = new List<DynamicGroup>();
         private FileStructure m_fileStructure;
@@ -1827,6 +1828,10 @@ namespace DalleRex.DataBaseLibrary
             if (derivedSite != null)
             {
                 derivedSite.IsDerivedSite = true;
+                // The marker file in the new site's folder holds the skeleton.
+                TextWriter writer = new StreamWriter(Path.Combine(GetSitePath(derivedSite.Name), PWObject.GetDerivedSiteFileName(derivedSite.Name)));
+                new System.Xml.Serialization.XmlSerializer(derivedSiteSkeleton.GetType()).Serialize(writer, derivedSiteSkeleton);
+                writer.Close();
             }
 
             if (derivedSite != null && OnAddPWObjectEventHandler != null)
@@ -2824,6 +2829,37 @@ namespace DalleRex.DataBaseLibrary
 			return retVal;
 		}             
 
+        /// <summary>
+        /// Restarts the regular node check with the stored period; a period of -1 stops it.
+        /// </summary>
+        private void StartRegularNodeCheckTimer()
+        {
+            if (m_objRegularNodeCheckTimer != null)
+            {
+                m_objRegularNodeCheckTimer.Dispose();
+                m_objRegularNodeCheckTimer = null;
+            }
+            if (m_iRegularNodeCheckTimer > 0)
+            {
+                m_objRegularNodeCheckTimer = new System.Threading.Timer(OnRegularNodeCheck, null, m_iRegularNodeCheckTimer, m_iRegularNodeCheckTimer);
+            }
+        }
+
+        /// <summary>
+        /// Walks the tree with the stored handler, then calls the finished handler.
+        /// </summary>
+        private void OnRegularNodeCheck(object a_objState)
+        {
+            lock (LockObject())
+            {
+                RootPWObject.RecurseObjects(m_OnRegularNodeCheckObjectsHandler, m_objOnRegularNodeCheckObjectsData);
+            }
+            if (m_OnRegularNodeCheckFinishedHandler != null)
+            {
+                m_OnRegularNodeCheckFinishedHandler(this, EventArgs.Empty);
+            }
+        }
+
         #endregion
 
         #endregion
@@ -3234,6 +3270,7 @@ namespace DalleRex.DataBaseLibrary
                             while (Manager.FindObject(eventsName, ObjectType.EventData, a_objSitePWObject, false) != null)
                             {
                                 i++;
+                                eventsName = this.m_strEventsDescription + i.ToString();
                             }
                             this.LoadEventData(fullPath, a_objSitePWObject, eventsName);
                         }
@@ -3431,6 +3468,7 @@ namespace DalleRex.DataBaseLibrary
                         m_OnRegularNodeCheckFinishedHandler = (EventHandler)objPlugCmdArgs[2];
                         // The fourth argument is optional and defaults to null.
                         this.m_objOnRegularNodeCheckObjectsData = (objPlugCmdArgs.Count <= 3) ? null : objPlugCmdArgs[3];
+                        StartRegularNodeCheckTimer();
                     }
                     break;
                 case "saveloggeddata":

@@ -52,7 +52,7 @@ namespace DalleRex.DataBaseLibrary
             get
             {
                 List<PWObject> objects = new List<PWObject>();
-                GetObjects ( this.Root , objects, ObjectType.Data );
+                GetObjects ( this.Root , objects, ObjectType.EventData );
                 return objects;
             }
         }

@@ -9,7 +9,8 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
         Contains,
         StartsWith,
         EndsWith,
-        Equals
+        Equals,
+        IsEmpty
     };
 
     /// <summary>
@@ -31,7 +32,7 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
 
         public static List<Operation> GetOperations()
         {
-            // Builds a new list on every call, so each lookup allocates eight objects; equality
+            // Builds a new list on every call, so each lookup allocates ten objects; equality
             // uses only type and inverse flag, not the translated name.
             return new List<Operation>
             {
@@ -42,7 +43,9 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
                 new Operation(OperationType.Equals, false, DynamicGroupsLanguage.srEquals),
                 new Operation(OperationType.Equals, true, DynamicGroupsLanguage.srNotEquals),
                 new Operation(OperationType.StartsWith, false, DynamicGroupsLanguage.srStartsWith),
-                new Operation(OperationType.StartsWith, true, DynamicGroupsLanguage.srDoesntStartWith)
+                new Operation(OperationType.StartsWith, true, DynamicGroupsLanguage.srDoesntStartWith),
+                new Operation(OperationType.IsEmpty, false, DynamicGroupsLanguage.srIsEmpty),
+                new Operation(OperationType.IsEmpty, true, DynamicGroupsLanguage.srIsntEmpty)
             };
         }
 
