@@ -1232,6 +1232,7 @@ namespace DalleRex.DataBaseLibrary
 					{
 						OnAddPWObjectEventHandler(this, new PWObjectEventArgs(pwObject));
 					}
+				}
 
 					string strTypePath = "";
 					string strFullSitePath = Path.Combine(m_strDataBaseLoc, pwObject==null?strTypePath:pwObject.Name);
@@ -1239,7 +1240,6 @@ namespace DalleRex.DataBaseLibrary
 					{
 						Directory.CreateDirectory(strFullSitePath);
 					}
-				}
 
 				if (File.Exists(strPath))
 				{

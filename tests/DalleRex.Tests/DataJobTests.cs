@@ -122,6 +122,9 @@ namespace DalleRex.Tests
                 objParameters.AddParameters(new Dictionary<string, string> { { "Rating", "5" } });
                 Assert.NotNull(objTest.Exec("saveeventparameters", EventDataTests.Events("Site 3", objParameters)));
 
+                Assert.NotNull(objTest.Exec("saveeventdata", EventDataTests.Events("Site 7", EventDataTests.Block(EventDataBlockTypes.Pump, "1", 5))));
+                Assert.True(File.Exists(objTest.PathOf(Path.Combine("Site 7", "Site 7.event.xml"))));
+
                 PWObject objPumpNode = objDataBase.FindObject("Pump Log 2", ObjectType.EventData, objSite3, false);
                 Assert.Equal(EventDataBlockTypes.Pump, objPumpNode.CustomValues["EventDataType"]);
                 Assert.Equal("2", objPumpNode.CustomValues["Channel"]);
