@@ -2523,7 +2523,7 @@ namespace DalleRex.DataBaseLibrary
                             m_objHost.Execute(ntfy);
                         }
 
-                        if (eType == EventDataBlockTypes.RainGauge)
+                        if (eType == EventDataBlockTypes.RainGauge && objLoggedData != null)
                         {
                             // Rain gauges also send a cumulative total in millimetres, built from
                             // the derived series.
@@ -3439,7 +3439,7 @@ namespace DalleRex.DataBaseLibrary
                     {
                         ArrayList alArgs = a_objCmd.ArgIn as System.Collections.ArrayList;
                         RegDir = (string)alArgs[0];
-                        m_strDataBaseLoc = RegGetDataBaseLocation(RegDir);
+                        m_strDataBaseLoc = RegGetDataBaseLocation(this.DataBaseDirectory);
                     }
                     blnRetVal = true;
                     break;
