@@ -88,12 +88,7 @@ namespace DalleRex.CommonData
         public virtual string GetXMLData()
         {
             XmlDocument objDocument = new XmlDocument();
-            objDocument.AppendChild(objDocument.CreateXmlDeclaration("1.0", null, null));
-            XmlElement objRoot = objDocument.CreateElement(ROOT_ELEMENTNAME);
-            objDocument.AppendChild(objRoot);
-            XmlElement objSite = objDocument.CreateElement(SITE_ELEMENTNAME);
-            objSite.SetAttribute("ID", m_strSiteName);
-            objRoot.AppendChild(objSite);
+            XmlElement objSite = SiteDocument.Create(objDocument, ROOT_ELEMENTNAME, m_strSiteName);
             XmlElement objConfig = objDocument.CreateElement(LOGGERCONFIG_ELEMENTNAME);
             objConfig.SetAttribute("LoggerFamily", m_strLoggerFamily);
             objConfig.SetAttribute("SerialNumber", m_strSerialNumber);

@@ -297,12 +297,7 @@ namespace DalleRex.CommonData
         {
             LanguageConversion objConversion = new LanguageConversion();
             XmlDocument objDocument = new XmlDocument();
-            objDocument.AppendChild(objDocument.CreateXmlDeclaration("1.0", null, null));
-            XmlElement objRoot = objDocument.CreateElement(ROOT_ELEMENTNAME);
-            objDocument.AppendChild(objRoot);
-            XmlElement objSite = objDocument.CreateElement(SITE_ELEMENTNAME);
-            objSite.SetAttribute("ID", m_strSiteName);
-            objRoot.AppendChild(objSite);
+            XmlElement objSite = SiteDocument.Create(objDocument, ROOT_ELEMENTNAME, m_strSiteName);
             XmlElement objFunction = objDocument.CreateElement(FUNCTION_ELEMENTNAME);
             objFunction.SetAttribute("Name", m_strName);
             objFunction.SetAttribute("Type", m_objType.ToString(true));

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Xml;
 
 namespace DalleRex.CommonData
 {
@@ -53,6 +54,26 @@ namespace DalleRex.CommonData
     {
         public LoggedConfigException(string a_strMessage, Exception a_objInner) : base(a_strMessage, a_objInner)
         {
+        }
+    }
+
+    /// <summary>
+    /// The frame the data files share: the declaration, the root element and its Site element.
+    /// </summary>
+    internal static class SiteDocument
+    {
+        /// <summary>
+        /// Adds the frame to an empty document and returns its Site element.
+        /// </summary>
+        internal static XmlElement Create(XmlDocument a_objDocument, string a_strRootName, string a_strSiteName)
+        {
+            a_objDocument.AppendChild(a_objDocument.CreateXmlDeclaration("1.0", null, null));
+            XmlElement objRoot = a_objDocument.CreateElement(a_strRootName);
+            a_objDocument.AppendChild(objRoot);
+            XmlElement objSite = a_objDocument.CreateElement("Site");
+            objSite.SetAttribute("ID", a_strSiteName);
+            objRoot.AppendChild(objSite);
+            return objSite;
         }
     }
 }

@@ -62,18 +62,13 @@ namespace DalleRex.Tests
         [Fact]
         public void PWObject_copies_site_details_from_and_into_a_setup()
         {
-            LoggerConfig objConfig = new LoggerConfig();
-            objConfig.SiteName = "Site 1";
-            objConfig.LoggerFamily = "Family A";
-            objConfig.PhoneNumber = "021 555 0101";
-            objConfig.SerialNumber = "123";
-            objConfig.SiteID = "S-001";
+            LoggerConfig objConfig = SetupJobTests.Config("Site 1", "Family A", "021 555 0101", "123");
             XmlDocument objDocument = new XmlDocument();
             objDocument.LoadXml(objConfig.GetXMLData());
             PWObject objSite = PWObject.Create(ObjectType.Site, "Site 1", null);
 
             objSite.OnLoad(objDocument);
-            Assert.Equal(new[] { "Family A", "021 555 0101", "123", "S-001" }, new[] { objSite.LoggerFamily, objSite.PhoneNumber, objSite.SerialNumber, objSite.SiteID });
+            Assert.Equal(new[] { "Family A", "021 555 0101", "123", "Site 1 ID" }, new[] { objSite.LoggerFamily, objSite.PhoneNumber, objSite.SerialNumber, objSite.SiteID });
 
             objSite.SerialNumber = "456";
             objSite.OnSave(objDocument);
@@ -89,19 +84,14 @@ namespace DalleRex.Tests
         public void LoggerConfig_file_reads_back_in_the_layout_the_database_reads()
         {
             string strFile = Path.GetTempFileName();
-            LoggerConfig objConfig = new LoggerConfig();
-            objConfig.SiteName = "Site 1";
-            objConfig.LoggerFamily = "Family A";
-            objConfig.SerialNumber = "123";
-            objConfig.PhoneNumber = "021 555 0101";
-            objConfig.SiteID = "S-001";
+            LoggerConfig objConfig = SetupJobTests.Config("Site 1", "Family A", "021 555 0101", "123");
             objConfig.HasVirtualSite = true;
             objConfig.VirtualSiteName = "Site 1 V";
             File.WriteAllText(strFile, objConfig.GetXMLData());
 
             LoggerConfig objRead = new LoggerConfig();
             objRead.LoadXMLData(strFile);
-            Assert.Equal(new object[] { "Site 1", "Family A", "123", "021 555 0101", "S-001", true, "Site 1 V", strFile },
+            Assert.Equal(new object[] { "Site 1", "Family A", "123", "021 555 0101", "Site 1 ID", true, "Site 1 V", strFile },
                 new object[] { objRead.SiteName, objRead.LoggerFamily, objRead.SerialNumber, objRead.PhoneNumber, objRead.SiteID, objRead.HasVirtualSite, objRead.VirtualSiteName, objRead.FileName });
 
             XmlDocument objDocument = new XmlDocument();

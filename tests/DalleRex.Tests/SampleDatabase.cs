@@ -33,11 +33,7 @@ namespace DalleRex.Tests
             a_objDatabase.Write(FileStructureName(), FILESTRUCTURE);
             LoggingFunction objFlow = LoggingFunctionTests.Function("Site 1", "Flow1", LoggingFunctionTests.Block(0, 1.5, 2.5, 3.5));
             objFlow.GetXMLData().Save(Prepare(a_objDatabase, "Site 1", "Flow1.log.xml"));
-            LoggerConfig objConfig = new LoggerConfig();
-            objConfig.SiteName = "Site 1";
-            objConfig.LoggerFamily = "Family A";
-            objConfig.SerialNumber = "123";
-            objConfig.PhoneNumber = "021 555 0101";
+            LoggerConfig objConfig = SetupJobTests.Config("Site 1", "Family A", "021 555 0101", "123");
             objConfig.SiteID = "S-001";
             objConfig.HasVirtualSite = true;
             objConfig.VirtualSiteName = "Site 1 V";
