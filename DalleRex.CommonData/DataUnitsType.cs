@@ -94,11 +94,6 @@ namespace DalleRex.CommonData
             return a_blnShort ? ShortDescription : Description;
         }
 
-        public override string ToString()
-        {
-            return ShortDescription;
-        }
-
         /// <summary>
         /// The units of the same kind as a_eBaseUnits.
         /// </summary>

@@ -15,16 +15,6 @@ namespace DalleRex.CommonData
             m_dtStart = a_dtStart;
             m_dtFinish = a_dtFinish;
         }
-
-        public DateTime Start
-        {
-            get { return m_dtStart; }
-        }
-
-        public DateTime Finish
-        {
-            get { return m_dtFinish; }
-        }
     }
 
     /// <summary>

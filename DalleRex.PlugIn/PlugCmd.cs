@@ -77,11 +77,6 @@ namespace DalleRex.PlugIn
             get { return m_strText; }
         }
 
-        public IPlugBI PlugIn
-        {
-            get { return m_objPlugIn; }
-        }
-
         public Control PropertyPageControl
         {
             get { return m_objPropertyPageControl; }
