@@ -176,8 +176,8 @@ namespace DalleRex.DataBaseLibrary
         }
 
         /// <summary>
-        /// Each child Statement element carries its BasicOperation and nests its own children
-        /// inside it. Its right-hand statements follow it as siblings.
+        /// Each child Statement element carries its BasicOperation and nests its own children,
+        /// then its right-hand statements, inside it.
         /// </summary>
         private static void SaveChildStatements(XmlTextWriter tw, IEnumerable<StatementOperation> children)
         {
@@ -190,13 +190,13 @@ namespace DalleRex.DataBaseLibrary
                 tw.WriteAttributeString(FS_Criteria, operation.Statement.Criteria);
                 tw.WriteAttributeString(FS_BasicOperation, operation.BasicOperation.ToString());
                 SaveChildStatements(tw, operation.Statement.ChildStatements);
-                tw.WriteEndElement();
                 SaveRightHandStatements(tw, operation);
+                tw.WriteEndElement();
             }
         }
 
         /// <summary>
-        /// Each right-hand statement becomes a sibling element with its children nested. From here
+        /// Each right-hand statement becomes an element with its children nested. From here
         /// recursion follows only ChildStatements.
         /// </summary>
         private static void SaveRightHandStatements(XmlTextWriter tw, StatementOperation operation)

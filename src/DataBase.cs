@@ -692,6 +692,7 @@ namespace DalleRex.DataBaseLibrary
 				// without adding a node.
 				objNodePath = AddPWObject(objObjectData.FullDescription, ObjectType.LoggingFunction, objNodePath);
 			}
+			m_fileStructure.SaveFileStructure(DataBaseLocation, this);
 			try
 			{
 				TextWriter writer = new StreamWriter(locationPath);
@@ -3197,10 +3198,12 @@ namespace DalleRex.DataBaseLibrary
                         retVal = DateTime.Compare(FileCreated, (obj as DataFile).FileCreated);
                         break;
                     case NodeSortType.Extension:
-                        // Extension sorting compares the text after the first '.', with the
-                        // operands swapped, so the order is descending.
-                        string f1 = FileName.Remove(0, FileName.IndexOf('.') + 1);
-                        string f2 = (obj as DataFile).FileName.Remove(0, (obj as DataFile).FileName.IndexOf('.') + 1);
+                        // Extension sorting compares the text after the first '.' of the file
+                        // name, with the operands swapped, so the order is descending.
+                        string f1 = Path.GetFileName(FileName);
+                        f1 = f1.Remove(0, f1.IndexOf('.') + 1);
+                        string f2 = Path.GetFileName((obj as DataFile).FileName);
+                        f2 = f2.Remove(0, f2.IndexOf('.') + 1);
                         // For example, ".setup.xml" sorts before ".log.xml".
                         retVal = string.Compare(f2, f1);
                         break;

@@ -82,8 +82,8 @@ namespace DalleRex.DataBaseLibrary
         // Add a PWObject, while creating the data object at the correct place in the database
         public void AddPWObjectToManager ( PWObject a_objPWObject )
         {
-            // Don't attempt to add objects that already exist in the system
-            if ( !ObjectExists ( a_objPWObject ) )
+            // Don't attempt to add objects that already exist under the parent (sites: in the system)
+            if ( !ObjectExists ( a_objPWObject.Name , a_objPWObject.DataObjectType , a_objPWObject.Parent ) )
                 a_objPWObject.Parent.Children.Add ( a_objPWObject );
         }
         #endregion

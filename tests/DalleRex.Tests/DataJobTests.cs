@@ -156,5 +156,19 @@ namespace DalleRex.Tests
                 Assert.Equal("Valve replaced", objRead.Text);
             }
         }
+
+        [Fact]
+        public void J5_object_data_for_a_new_site_is_in_the_tree_after_a_reopen()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                objTest.Open();
+                Assert.NotNull(objTest.Exec("saveobjectdata", new SavedNotes { SiteName = "Site 9", Text = "New valve" }));
+
+                DataBase objDataBase = objTest.Open();
+                PWObject objNode = objDataBase.FindObject("Notes", ObjectType.LoggingFunction, objDataBase.FindObject("Site 9", ObjectType.Site, null, false), false);
+                Assert.Equal("New valve", ((SavedNotes)objDataBase.GetLoggedObject(objNode, typeof(SavedNotes))).Text);
+            }
+        }
     }
 }

@@ -56,6 +56,24 @@ namespace DalleRex.Tests
         }
 
         [Fact]
+        public void J1_a_dot_in_the_folder_path_keeps_the_virtual_site_s_logs_under_it()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                LoggingFunctionTests.Function("Site 1 V", "Volume1", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 1", "Volume1.log.xml")));
+                Directory.Move(objTest.Folder, objTest.Folder + "_");
+                Directory.CreateDirectory(objTest.Folder);
+                Directory.Move(objTest.Folder + "_", objTest.PathOf("j.smith"));
+                DataBase objDataBase = new DataBase(objTest.PathOf("j.smith"));
+                objTest.Host.Register(objDataBase);
+                objDataBase.PopulateData(true);
+
+                Assert.Equal("Site Site 1 V(LoggingFunction Volume1)", Tree(objDataBase.FindObject("Site 1 V", ObjectType.Site, null, false)));
+            }
+        }
+
+        [Fact]
         public void J1_a_missing_structure_file_is_written_and_a_corrupt_one_backed_up()
         {
             using (TestDatabase objTest = new TestDatabase())

@@ -70,6 +70,21 @@ namespace DalleRex.Tests
         }
 
         [Fact]
+        public void J9_a_sub_group_may_take_the_name_of_a_sub_group_in_another_group()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                DataBase objDataBase = objTest.Open();
+                objDataBase.AddPWObject("Area", ObjectType.Sub_Group, objDataBase.AddPWObject("South", ObjectType.Group, objDataBase.RootPWObject));
+                Assert.True(objDataBase.RenamePWObject(objDataBase.FindObject("Zone 1", ObjectType.Sub_Group, null, false), "Area"));
+
+                objTest.Open();
+                Assert.Contains("Sub_Group Area(Site Site 1(", OpenDatabaseTests.Tree(objTest.DataBase.FindObject("North", ObjectType.Group, null, false)));
+            }
+        }
+
+        [Fact]
         public void J9_derived_site_keeps_its_flag_across_rename_and_reload()
         {
             using (TestDatabase objTest = new TestDatabase())

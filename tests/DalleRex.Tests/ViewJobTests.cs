@@ -64,6 +64,27 @@ namespace DalleRex.Tests
         }
 
         [Fact]
+        public void J13_a_child_statement_keeps_its_right_hand_statements_after_a_reopen()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                DataBase objDataBase = objTest.Open();
+                // Family A and (a site ID starting with "S-" or the name "Site 2").
+                DynamicGroup objView = new DynamicGroup("Nested");
+                objView.Statement = Rule(FieldType.LoggerType, OperationType.Equals, false, "Family A");
+                Statement objGroup = Rule(FieldType.SiteID, OperationType.StartsWith, false, "S-");
+                objGroup.OrElse(Rule(FieldType.SiteName, OperationType.Equals, false, "Site 2"));
+                objView.Statement.AndAlso(objGroup, true);
+                objDataBase.UpdateViews(new List<DynamicGroup> { objView });
+                string[] astrBefore = Matches(new List<DynamicGroup>(objDataBase.Views)[0]);
+
+                objTest.Open();
+                Assert.Equal(astrBefore, Matches(new List<DynamicGroup>(objTest.DataBase.Views)[0]));
+            }
+        }
+
+        [Fact]
         public void J13_every_operation_has_a_plain_and_an_inverse_form()
         {
             foreach (OperationType eType in Enum.GetValues(typeof(OperationType)))
