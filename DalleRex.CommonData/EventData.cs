@@ -308,11 +308,12 @@ namespace DalleRex.CommonData
 
         #region XML
         /// <summary>
-        /// The site's *.event.xml document as a string; "" when no block is left.
+        /// The site's *.event.xml document as a string, without the blocks that hold no entry;
+        /// "" when no block is left.
         /// </summary>
         public string GetXMLData()
         {
-            if (m_lstBlocks.Count == 0)
+            if (IsEmpty)
             {
                 return "";
             }
@@ -321,6 +322,10 @@ namespace DalleRex.CommonData
             XmlElement objSite = SiteDocument.Create(objDocument, ROOT_ELEMENTNAME, m_strSiteName);
             foreach (EventDataBlock objBlock in m_lstBlocks)
             {
+                if (objBlock.EventDataEntries.Count == 0)
+                {
+                    continue;
+                }
                 XmlElement objBlockElement = objDocument.CreateElement(BLOCK_ELEMENTNAME);
                 objBlockElement.SetAttribute(TYPE_ATTRIBUTENAME, objBlock.Type.ToString());
                 foreach (KeyValuePair<string, string> objParameter in objBlock.ExtraParameters)

@@ -2487,8 +2487,8 @@ namespace DalleRex.DataBaseLibrary
             {
                 strChannel = DataBase.GetChannelNumberFromDescription(a_objPWObject.Name);
             }
-            //Is The Current Node An Event
-            if (a_objPWObject.DataObjectType == ObjectType.EventData)
+            //Is The Current Node An Event Of The Asked Type
+            if (a_objPWObject.DataObjectType == ObjectType.EventData && eType.Equals(a_objPWObject.CustomValues["EventDataType"]))
             {
                 EventData objEventData = GetEventData(a_objPWObject);
                 LoggingFunction objLoggedData = null;
@@ -3725,8 +3725,9 @@ namespace DalleRex.DataBaseLibrary
                             {
                                 this.OnRemovePWObjectEventHandler(this, new PWObjectEventArgs(objLogger));
                             }
-                            // The site's children are reloaded from disk to rebuild the renamed
-                            // node.
+                            // The site's children are cleared and reloaded from disk to rebuild
+                            // the renamed node.
+                            sitePath.Children.Clear();
                             this.LoadSiteChildren(sitePath, this.m_eSortType);
                         }
                         ModelessMessageBox.Show(DalleRex.DataBaseLibrary.Language.srDataFormatedSuccessfully, DalleRex.DataBaseLibrary.Language.srFormatDataType, MessageBoxButtons.OK, 

@@ -117,7 +117,7 @@ namespace DalleRex.Tests
 
                 EventDataBlock objPump = EventDataTests.Block(EventDataBlockTypes.Pump, "2", 5);
                 Assert.NotNull(objTest.Exec("saveeventdata", EventDataTests.Events("Site 3", objPump, EventDataTests.Block(EventDataBlockTypes.Overflow, "1", 7))));
-                Assert.NotNull(objTest.Exec("saveeventdata", EventDataTests.Events("Site 3", EventDataTests.Block(EventDataBlockTypes.Pump, "2", 20))));
+                Assert.NotNull(objTest.Exec("saveeventdata", EventDataTests.Events("Site 3", EventDataTests.Block(EventDataBlockTypes.Pump, "2", 20), new EventDataBlock(EventDataBlockTypes.Pump, "7"))));
                 EventDataBlock objParameters = EventDataTests.Block(EventDataBlockTypes.Pump, "2", 60);
                 objParameters.AddParameters(new Dictionary<string, string> { { "Rating", "5" } });
                 Assert.NotNull(objTest.Exec("saveeventparameters", EventDataTests.Events("Site 3", objParameters)));
@@ -128,6 +128,8 @@ namespace DalleRex.Tests
                 PWObject objPumpNode = objDataBase.FindObject("Pump Log 2", ObjectType.EventData, objSite3, false);
                 Assert.Equal(EventDataBlockTypes.Pump, objPumpNode.CustomValues["EventDataType"]);
                 Assert.Equal("2", objPumpNode.CustomValues["Channel"]);
+                Assert.Null(objDataBase.FindObject("Pump Log 7", ObjectType.EventData, objSite3, false));
+                Assert.DoesNotContain("\"7\"", File.ReadAllText(objTest.PathOf(Path.Combine("Site 3", "Site 3.event.xml"))));
                 EventData objRead = (EventData)objTest.Exec("geteventdata", objPumpNode).ArgOut;
                 EventDataBlock objReadPump = objRead.GetEventDataBlock(EventDataBlockTypes.Pump, "2");
                 Assert.Equal(2, objReadPump.EventDataEntries.Count);

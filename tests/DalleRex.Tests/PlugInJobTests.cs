@@ -35,6 +35,7 @@ namespace DalleRex.Tests
                 RecordingPlugIn objCharts = new RecordingPlugIn("Charts");
                 objTest.Host.Register(objCharts);
                 DataBase objDataBase = objTest.Open();
+                objTest.Exec("saveeventdata", EventDataTests.Events("Site 1", EventDataTests.Block(EventDataBlockTypes.Pump, "1", 30)));
 
                 ArrayList alReplies = DataBase.RecurseLoggedData(objTest.Host, objDataBase.RootPWObject, "Charts", EventDataBlockTypes.RainGauge);
 
@@ -73,6 +74,7 @@ namespace DalleRex.Tests
                 PWObject objSite1 = objDataBase.FindObject("Site 1", ObjectType.Site, null, false);
                 Assert.NotNull(objDataBase.FindObject("Pressure12", ObjectType.LoggingFunction, objSite1, false));
                 Assert.Null(objDataBase.FindObject("Logger12", ObjectType.LoggingFunction, objSite1, false));
+                Assert.Equal(OpenDatabaseTests.Tree(objSite1), OpenDatabaseTests.Tree(objTest.Open().FindObject("Site 1", ObjectType.Site, null, false)));
             }
         }
 
