@@ -3198,12 +3198,11 @@ namespace DalleRex.DataBaseLibrary
                         retVal = DateTime.Compare(FileCreated, (obj as DataFile).FileCreated);
                         break;
                     case NodeSortType.Extension:
-                        // Extension sorting compares the text after the first '.' of the file
-                        // name, with the operands swapped, so the order is descending.
-                        string f1 = Path.GetFileName(FileName);
-                        f1 = f1.Remove(0, f1.IndexOf('.') + 1);
-                        string f2 = Path.GetFileName((obj as DataFile).FileName);
-                        f2 = f2.Remove(0, f2.IndexOf('.') + 1);
+                        // Extension sorting compares the file's own two-part extension, whatever
+                        // dots the name before it holds, with the operands swapped, so the order
+                        // is descending.
+                        string f1 = Path.GetExtension(Path.GetFileNameWithoutExtension(FileName)) + Path.GetExtension(FileName);
+                        string f2 = Path.GetExtension(Path.GetFileNameWithoutExtension((obj as DataFile).FileName)) + Path.GetExtension((obj as DataFile).FileName);
                         // For example, ".setup.xml" sorts before ".log.xml".
                         retVal = string.Compare(f2, f1);
                         break;
@@ -3699,11 +3698,16 @@ namespace DalleRex.DataBaseLibrary
                 if (objLogger != null)
                 {
                     // The old file path is taken before the name changes, so the file can be
-                    // loaded and then deleted.
-                    string strRenamePath = this.GetLoggingFunctionFilePath(objLoggedData);
+                    // loaded and then deleted. A virtual site's logs lie in its real site's folder.
+                    string strSiteFolder = this.GetDirectoryPath(objLogger);
+                    string strRenamePath = Path.Combine(strSiteFolder, objLoggedData.FullDescription) + DATA_FILE_EXT;
                     objLoggedData.Name = objLoggedData.Type.ToString() + strFullName;
                     this.RenamePWObject(objLogger, objLoggedData.FullDescription, true);
                     PWObject sitePath = this.Manager.FindSiteFromChild(objLogger);
+                    if (sitePath != null && sitePath.IsReferenced)
+                    {
+                        sitePath = sitePath.ReferencedParent;
+                    }
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.XmlResolver = null;
                     xDoc.Load(strRenamePath);
@@ -3717,7 +3721,7 @@ namespace DalleRex.DataBaseLibrary
                         // The old file is deleted and the XML saved under the path built from the
                         // new name.
                         File.Delete(strRenamePath);
-                        xDoc.Save(this.GetLoggingFunctionFilePath(objLoggedData));
+                        xDoc.Save(Path.Combine(strSiteFolder, objLoggedData.FullDescription) + DATA_FILE_EXT);
                         if (sitePath != null)
                         {
                             this.Manager.RemovePWObject(objLogger,"");
@@ -3725,8 +3729,13 @@ namespace DalleRex.DataBaseLibrary
                             {
                                 this.OnRemovePWObjectEventHandler(this, new PWObjectEventArgs(objLogger));
                             }
-                            // The site's children are cleared and reloaded from disk to rebuild
-                            // the renamed node.
+                            // The site's children, its virtual sites' logs and its references to
+                            // them are cleared and reloaded from disk to rebuild the renamed node.
+                            foreach (PWObject objVirtualSite in sitePath.ReferencedChildren)
+                            {
+                                objVirtualSite.Select(pw => pw.DataObjectType == ObjectType.LoggingFunction, false).ForEach(pw => objVirtualSite.Children.Remove(pw));
+                            }
+                            sitePath.ReferencedChildren.Clear();
                             sitePath.Children.Clear();
                             this.LoadSiteChildren(sitePath, this.m_eSortType);
                         }

@@ -56,12 +56,18 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J1_a_dot_in_the_folder_path_keeps_the_virtual_site_s_logs_under_it()
+        public void J1_a_dot_in_the_folder_path_or_a_site_s_name_keeps_the_virtual_site_s_logs_under_it()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
                 SampleDatabase.Write(objTest);
                 LoggingFunctionTests.Function("Site 1 V", "Volume1", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 1", "Volume1.log.xml")));
+                objTest.Write(SampleDatabase.FileStructureName(), SampleDatabase.FILESTRUCTURE.Replace("Site 3", "St.Ann"));
+                LoggerConfig objConfig = SetupJobTests.Config("St.Ann", "Family A", "", "");
+                objConfig.HasVirtualSite = true;
+                objConfig.VirtualSiteName = "St.Ann V";
+                objTest.Write(Path.Combine("St.Ann", "St.Ann.setup.xml"), objConfig.GetXMLData());
+                LoggingFunctionTests.Function("St.Ann V", "Zeta1", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("St.Ann", "Zeta1.log.xml")));
                 Directory.Move(objTest.Folder, objTest.Folder + "_");
                 Directory.CreateDirectory(objTest.Folder);
                 Directory.Move(objTest.Folder + "_", objTest.PathOf("j.smith"));
@@ -70,6 +76,7 @@ namespace DalleRex.Tests
                 objDataBase.PopulateData(true);
 
                 Assert.Equal("Site Site 1 V(LoggingFunction Volume1)", Tree(objDataBase.FindObject("Site 1 V", ObjectType.Site, null, false)));
+                Assert.Equal("Site St.Ann V(LoggingFunction Zeta1)", Tree(objDataBase.FindObject("St.Ann V", ObjectType.Site, null, false)));
             }
         }
 

@@ -58,6 +58,7 @@ namespace DalleRex.Tests
             using (TestDatabase objTest = new TestDatabase())
             {
                 SampleDatabase.Write(objTest);
+                LoggingFunctionTests.Function("Site 1 V", "Volume2", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 1", "Volume2.log.xml")));
                 DataBase objDataBase = objTest.Open();
                 LoggingFunction objFunction = LoggingFunctionTests.Function("Site 1", "Logger12", LoggingFunctionTests.Block(0, 4));
                 objTest.Exec("saveloggeddata", objFunction);
@@ -74,7 +75,31 @@ namespace DalleRex.Tests
                 PWObject objSite1 = objDataBase.FindObject("Site 1", ObjectType.Site, null, false);
                 Assert.NotNull(objDataBase.FindObject("Pressure12", ObjectType.LoggingFunction, objSite1, false));
                 Assert.Null(objDataBase.FindObject("Logger12", ObjectType.LoggingFunction, objSite1, false));
-                Assert.Equal(OpenDatabaseTests.Tree(objSite1), OpenDatabaseTests.Tree(objTest.Open().FindObject("Site 1", ObjectType.Site, null, false)));
+                Assert.Single(objSite1.ReferencedChildren);
+                Assert.Equal(OpenDatabaseTests.Tree(objDataBase.RootPWObject), OpenDatabaseTests.Tree(objTest.Open().RootPWObject));
+            }
+        }
+
+        [Fact]
+        public void J12_a_virtual_site_s_function_is_formatted_in_its_real_site_s_folder()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                LoggingFunctionTests.Function("Site 1 V", "Volume2", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 1", "Volume2.log.xml")));
+                DataBase objDataBase = objTest.Open();
+                PWObject objVirtual = objDataBase.FindObject("Site 1 V", ObjectType.Site, null, false);
+                LoggingFunction objFunction = objDataBase.GetLoggedData(objDataBase.FindObject("Volume2", ObjectType.LoggingFunction, objVirtual, false));
+                objFunction.Type = (LoggingFunctionType)LoggingFunctionEnum.Pressure;
+                objFunction.DataUnits = new DataUnitsType(DataUnitsEnum.KiloPascals);
+
+                Assert.NotNull(objTest.Exec("formatloggingfunctiontype", objFunction));
+
+                Assert.False(File.Exists(objTest.PathOf(Path.Combine("Site 1", "Volume2.log.xml"))));
+                Assert.Equal("Site Site 1 V(LoggingFunction Pressure2)", OpenDatabaseTests.Tree(objVirtual));
+                LoggingFunction objFormatted = (LoggingFunction)objTest.Exec("getloggeddata", objVirtual.Children[0]).ArgOut;
+                Assert.Equal("Site 1 V Pressure KiloPascals 1.5", string.Join(" ", objFormatted.SiteName, objFormatted.Type.ToString(true), objFormatted.DataUnits.ToString(true, true), objFormatted.LoggedDataBlocks[0].DataReadings[0]));
+                Assert.Equal(OpenDatabaseTests.Tree(objDataBase.RootPWObject), OpenDatabaseTests.Tree(objTest.Open().RootPWObject));
             }
         }
 
