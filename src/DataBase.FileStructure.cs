@@ -225,6 +225,8 @@ namespace DalleRex.DataBaseLibrary
             List<PWObject> matchingSites = new List<PWObject>();
             string filePath = Path.Combine(databaseLocation, XML_FILE_STRUCTURE);            
             int nVersion = 0;
+            FileStream fs = null;
+            XmlReader xmlReader = null;
 
             try
             {
@@ -240,8 +242,8 @@ namespace DalleRex.DataBaseLibrary
                 if (File.Exists(filePath))
                 {
                     PWObject rootNode = pwRoot;
-                    FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    XmlReader xmlReader = XmlReader.Create(fs);
+                    fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    xmlReader = XmlReader.Create(fs);
                     bool bRead = true;
                     while (bRead == true)
                     {
@@ -252,6 +254,12 @@ namespace DalleRex.DataBaseLibrary
                         catch
                         {
                             xmlReader.ReadOuterXml();
+                            // A reader left in the error state reads no further, so the error
+                            // goes to the handler below.
+                            if (xmlReader.ReadState == ReadState.Error)
+                            {
+                                throw;
+                            }
                             bRead = true;
                             continue;
                         }
@@ -329,19 +337,29 @@ namespace DalleRex.DataBaseLibrary
             }
             catch (XmlException xmle)
             {
-                // A file that does not parse is copied to .backup, overwriting any older copy,
-                // before it is deleted.
+                // The file is closed, then copied to .backup, overwriting any older copy, before
+                // it is deleted.
+                if (xmlReader != null)
+                {
+                    xmlReader.Close();
+                    fs.Close();
+                }
                 File.Copy(filePath, filePath + ".backup", true);
                 File.Delete(filePath);
 
                 // This handler does not rethrow. LoadSites still runs, and the views and sites
                 // read before the error are returned.
-                ApplicationLog.Instance.Error(new Exception(String.Format("{0}: {1},{2}", Language.srFailedToLoad, filePath,
+                ApplicationLog.Instance.Error(new Exception(String.Format("{0}: {1},{2},{3}", Language.srFailedToLoad, filePath,
                                                                           pwRoot, xmle)));
                 ModelessMessageBox.Show(String.Format("{0}: {1}", Language.srFailedToLoad, filePath));
             }
             catch (Exception ex)
             {
+                if (xmlReader != null)
+                {
+                    xmlReader.Close();
+                    fs.Close();
+                }
                 ModelessMessageBox.Show("LoadFileStructure\r\n"+ex.Message);
                 // Any other failure is shown and rethrown as FatalDataBaseException, and LoadSites
                 // is skipped.
@@ -361,8 +379,9 @@ namespace DalleRex.DataBaseLibrary
         /// <summary>
         /// Tests each site against every view using logger family, phone number, serial number,
         /// site ID and name. A match adds the site to a view that lacks it, and a non-match removes
-        /// it from a view that has it; either change makes the result true. With remove set, a
-        /// matching member is also taken out, but that alone leaves the result false.
+        /// it from a view that has it; either change makes the result true. A view without a
+        /// statement matches no site. With remove set, a matching member is also taken out, but
+        /// that alone leaves the result false.
         /// </summary>
         internal static bool RunViewMatch(List<DynamicGroup> dynamisGroups, List<PWObject> sites, bool remove)
         {
@@ -386,7 +405,10 @@ namespace DalleRex.DataBaseLibrary
                                   dynamisGroups.ForEach(view =>
                                     {
                                         bool match = false;
-                                        view.Statement.ExecuteStatement(fieldValues, out match);
+                                        if (view.HasStatement)
+                                        {
+                                            view.Statement.ExecuteStatement(fieldValues, out match);
+                                        }
                                         if (match && !view.MatchingSites.Contains(pwsite))
                                         {
                                             matchfound = true;
@@ -642,7 +664,7 @@ namespace DalleRex.DataBaseLibrary
                     File.Copy(file, file + ".backup", true);
                     File.Delete(file);
 
-                    ApplicationLog.Instance.Error(new Exception(String.Format("{0}: {1},{2}", Language.srFailedToLoad, file,
+                    ApplicationLog.Instance.Error(new Exception(String.Format("{0}: {1},{2},{3}", Language.srFailedToLoad, file,
                                                                               pwObject.PhoneNumber, xmle)));
                     ModelessMessageBox.Show(String.Format("{0}: {1}", Language.srFailedToLoad, file));
                 }

@@ -163,7 +163,7 @@ namespace DalleRex.DataBaseLibrary
 
                     // The statement is deep-copied, so later edits to the caller's list cannot
                     // change the stored view.
-                    view.Statement = newView.Statement.DeepCopy();
+                    view.Statement = newView.HasStatement ? newView.Statement.DeepCopy() : null;
                 }
                 else
                 {
@@ -446,9 +446,12 @@ namespace DalleRex.DataBaseLibrary
 				else
 				{
 					// A non-site object is addressed on the device through its parent's folder and
-					// copied into the database root.
+					// copied into the database root. A failed copy is reported as false.
 					strRelativePath = Path.Combine(m_PDADataBaseDir,a_objPDAPWObject.Parent.FileInfo.FileName);
-                    CopyAndEditPDADataFile(m_strDataBaseLoc, strRelativePath, a_objPDAPWObject);
+                    if (!CopyAndEditPDADataFile(m_strDataBaseLoc, strRelativePath, a_objPDAPWObject))
+                    {
+                        return false;
+                    }
 				}
 				blnRetVal = true;
 
@@ -497,8 +500,11 @@ namespace DalleRex.DataBaseLibrary
 				{
 					blnRetVal = false;
                     // This runs when any step of the append fails, and the result is reported as
-                    // false.
-                    Directory.Delete(strAppendingDataBase);
+                    // false. The temp folder goes with whatever it still holds.
+                    if (Directory.Exists(strAppendingDataBase))
+                    {
+                        Directory.Delete(strAppendingDataBase, true);
+                    }
 				}
 			}
 			catch (Exception ex)
@@ -654,10 +660,16 @@ namespace DalleRex.DataBaseLibrary
 				string strXMLPath = Path.Combine(GetSitePath(a_objPWObject),a_objPWObject.Name) + DATA_FILE_EXT;
 				// The file is opened for reading and must exist. A missing file throws here.
 				FileStream stream = new FileStream(strXMLPath, FileMode.Open);
-				System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(type);
-				object val = ser.Deserialize(stream);
-				objLog = val as ISaveableData;
-				stream.Close();
+				try
+				{
+					System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(type);
+					object val = ser.Deserialize(stream);
+					objLog = val as ISaveableData;
+				}
+				finally
+				{
+					stream.Close();
+				}
 
 			}
 			else
@@ -693,9 +705,10 @@ namespace DalleRex.DataBaseLibrary
 				objNodePath = AddPWObject(objObjectData.FullDescription, ObjectType.LoggingFunction, objNodePath);
 			}
 			m_fileStructure.SaveFileStructure(DataBaseLocation, this);
+			TextWriter writer = null;
 			try
 			{
-				TextWriter writer = new StreamWriter(locationPath);
+				writer = new StreamWriter(locationPath);
 				System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(objObjectData.Type);
 				serializer.Serialize(writer, objObjectData);
 				writer.Close();
@@ -707,6 +720,10 @@ namespace DalleRex.DataBaseLibrary
 			}
 			catch (Exception ex)
 			{
+				if (writer != null)
+				{
+					writer.Close();
+				}
 				ModelessMessageBox.Show(ex.ToString());
 				return false;
 			}
@@ -1245,6 +1262,11 @@ namespace DalleRex.DataBaseLibrary
 				if (File.Exists(strPath))
 				{
 					EventData masterData = GetEventData(strPath);
+					// An event file that cannot be read is left as it is, and nothing is imported.
+					if (masterData == null)
+					{
+						return false;
+					}
 					foreach (EventDataBlock newBlock in masterData.EventDataBlocks)
 					{
 						foreach (EventDataBlock loggerBlock in objEventData.EventDataBlocks)
@@ -1424,7 +1446,9 @@ namespace DalleRex.DataBaseLibrary
             }
 			catch
 			{
+                // A failure to save or rebuild is passed on to the caller.
                 m_bSetEventData = false;
+                throw;
             }
 		}
 
@@ -2236,11 +2260,12 @@ namespace DalleRex.DataBaseLibrary
                                         objLoggerConfig = GetConfigData(objPWObject, virtualPath, false);
                                         objLoggerConfig.VirtualSiteName = strNewName;
 
-                                        // Now update any Logged Data and Events that refer to the old Virtual Name
+                                        // Now update any Logged Data and Events that refer to the old Virtual Name,
+                                        // in the folder of the site it references
                                         string[] virtualFilesToRename = { "*" + DATA_FILE_EXT, "*" + EVENT_FILE_EXT };
                                         foreach (string filesRename in virtualFilesToRename)
                                         {
-                                            string[] dataFiles = Directory.GetFiles(GetSitePath(objPWObject), filesRename);
+                                            string[] dataFiles = Directory.GetFiles(GetDirectoryPath(objPWObject), filesRename);
                                             foreach (string file in dataFiles)
                                             {
                                                 XmlDocument xDoc = new XmlDocument();
@@ -2690,7 +2715,7 @@ namespace DalleRex.DataBaseLibrary
                     case ObjectType.EventData:
                         EventData objEventData = GetEventData(objPWSiteObject.Children[i] as PWObject);
 
-                        if (objEventData.SiteName == objVirtualSite.Name)
+                        if (objEventData != null && objEventData.SiteName == objVirtualSite.Name)
                         {
                             movePWObject.Add(new MovePWObjectDetails(objVirtualSite, objPWSiteObject.Children[i] as PWObject));
                         }
@@ -3031,7 +3056,7 @@ namespace DalleRex.DataBaseLibrary
                 string strChannel = (a_objPWObject.CustomValues.ContainsKey("Channel")) ? (string)a_objPWObject.CustomValues["Channel"] : "";
                 EventData objMasterEv = GetEventData(a_objPWObject.Parent as PWObject, EventDataBlockTypes.ALL);
                 EventDataBlock objEventData = null;
-                if (eType != EventDataBlockTypes.ALL)
+                if (eType != EventDataBlockTypes.ALL && objMasterEv != null)
                 {
                     objEventData = objMasterEv.GetEventDataBlock(eType, strChannel);
                 }
@@ -3334,7 +3359,7 @@ namespace DalleRex.DataBaseLibrary
                 XmlReader reader = XmlReader.Create(stream);
                 bool searching = true;
                 string siteName ="";
-                while (reader.Read() || searching)
+                while (searching && reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.Name == "Site")
                     {

@@ -385,7 +385,10 @@ namespace DalleRex.DataBaseLibrary
             set
             {
                 // A value that is not in the bound list leaves the selection where it was.
-                this.cmbDefaultFlowUnits.SelectedValue = value;
+                if (((List<DataUnitsType>)this.cmbDefaultFlowUnits.DataSource).Exists(u => u.DataUnitsEnum == value))
+                {
+                    this.cmbDefaultFlowUnits.SelectedValue = value;
+                }
             }
 		}
 
@@ -400,7 +403,10 @@ namespace DalleRex.DataBaseLibrary
             }
             set
             {
-                this.cmbDefaultPressureUnits.SelectedValue = value;
+                if (((List<DataUnitsType>)this.cmbDefaultPressureUnits.DataSource).Exists(u => u.DataUnitsEnum == value))
+                {
+                    this.cmbDefaultPressureUnits.SelectedValue = value;
+                }
             }
         }
 
@@ -416,7 +422,10 @@ namespace DalleRex.DataBaseLibrary
             }
             set
             {
-                this.cmbDefaultTotalUnits.SelectedValue = value;
+                if (((List<DataUnitsType>)this.cmbDefaultTotalUnits.DataSource).Exists(u => u.DataUnitsEnum == value))
+                {
+                    this.cmbDefaultTotalUnits.SelectedValue = value;
+                }
             }
         }
 
@@ -460,6 +469,7 @@ namespace DalleRex.DataBaseLibrary
                 DatabaseLocation = dlg.SelectedPath;
                 txtPath.Text = DatabaseLocation;
             }
+            dlg.Dispose();
         }
 
         /// <summary>

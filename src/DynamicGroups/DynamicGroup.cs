@@ -70,12 +70,13 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
         }
 
         /// <summary>
-        /// Only Statement is copied. MatchingSites stays shared with the original.
+        /// Only Statement is copied, when there is one. MatchingSites stays shared with the
+        /// original.
         /// </summary>
         public DynamicGroup DeepCopy()
         {
             var topCopy = (DynamicGroup)this.MemberwiseClone();
-            topCopy.Statement = this.Statement.DeepCopy();
+            topCopy.Statement = this.HasStatement ? this.Statement.DeepCopy() : null;
             return topCopy;
         }
 

@@ -140,6 +140,14 @@ namespace DalleRex.Tests
                 Assert.True(objDataBase.RemovePWObject(objOverflowNode));
                 Assert.Null(objDataBase.FindObject("Overflow Log 1", ObjectType.EventData, objSite3, false));
                 Assert.Null(objDataBase.GetEventData(objPumpNode).GetEventDataBlock(EventDataBlockTypes.Overflow, "1"));
+
+                // An event file that cannot be read is kept, and one that cannot be written is
+                // reported.
+                objTest.Write(Path.Combine("Site 3", "Site 3.event.xml"), "<PWEVML>");
+                Assert.Null(objTest.Exec("saveeventdata", EventDataTests.Events("Site 3", EventDataTests.Block(EventDataBlockTypes.Pump, "2", 90))));
+                Assert.Equal("<PWEVML>", File.ReadAllText(objTest.PathOf(Path.Combine("Site 3", "Site 3.event.xml"))));
+                Directory.CreateDirectory(objTest.PathOf(Path.Combine("Site 2", "Site 2.event.xml")));
+                Assert.ThrowsAny<Exception>(() => objTest.Exec("saveeventdata", EventDataTests.Events("Site 2", EventDataTests.Block(EventDataBlockTypes.Pump, "2", 90))));
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
@@ -81,6 +82,23 @@ namespace DalleRex.Tests
         }
 
         [Fact]
+        public async Task J1_a_log_without_a_site_element_and_a_second_event_file_load_without_hanging()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                objTest.Write(Path.Combine("Site 1", "Empty.log.xml"), "<PWLDML />");
+                objTest.Write(Path.Combine("Site 1", "Old.event.xml"), EventDataTests.Events("Site 1", EventDataTests.Block(EventDataBlockTypes.NONE, "", 700)).GetXMLData());
+
+                Task objOpen = Task.Run(() => objTest.Open());
+                Assert.Same(objOpen, await Task.WhenAny(objOpen, Task.Delay(30000)));
+                PWObject objSite1 = objTest.DataBase.FindObject("Site 1", ObjectType.Site, null, false);
+                Assert.NotNull(objTest.DataBase.FindObject("Empty", ObjectType.LoggingFunction, objSite1, false));
+                Assert.NotNull(objTest.DataBase.FindObject("Events1", ObjectType.EventData, objSite1, false));
+            }
+        }
+
+        [Fact]
         public void J1_a_missing_structure_file_is_written_and_a_corrupt_one_backed_up()
         {
             using (TestDatabase objTest = new TestDatabase())
@@ -92,6 +110,12 @@ namespace DalleRex.Tests
                 objTest.Write("FileStructure.xml", strTruncated);
                 objTest.Open();
                 Assert.Equal(strTruncated, File.ReadAllText(objTest.PathOf("FileStructure.xml.backup")));
+                Assert.False(File.Exists(objTest.PathOf("FileStructure.xml")));
+
+                string strUnquoted = SampleDatabase.FILESTRUCTURE.Replace("<Site id=\"Site 3\"", "<Site id=Site3");
+                objTest.Write("FileStructure.xml", strUnquoted);
+                objTest.Open();
+                Assert.Equal(strUnquoted, File.ReadAllText(objTest.PathOf("FileStructure.xml.backup")));
                 Assert.False(File.Exists(objTest.PathOf("FileStructure.xml")));
             }
         }
@@ -117,6 +141,9 @@ namespace DalleRex.Tests
                 Assert.Equal(Color.Red, objResult.BackColor);
                 objTestBox.Text = "AB-123";
                 Assert.Equal(Color.Green, objResult.BackColor);
+                DataUnitsEnum eFlowUnits = objControl.FlowUnits;
+                objControl.FlowUnits = DataUnitsEnum.KiloPascals;
+                Assert.Equal(eFlowUnits, objControl.FlowUnits);
 
                 ((IPlugBI)objDataBase).ApplyProperties(null, new PlugInPropertiesEventArgs(objPage));
                 Assert.Equal(new[] { ">LL-000" }, lstMasks.ToArray());

@@ -49,6 +49,12 @@ namespace DalleRex.Tests
                     "Rain Gauge 1 Total MilliMetres 00:00=1,1,1,1.5"
                 }, lstSeries.ToArray());
                 Assert.True(((LoggingFunction)((ArrayList)objCharts.ReceivedOf("sentloggeddata")[1].ArgIn)[0]).IsRainGauge);
+
+                // A rain gauge node whose block has left the file sends nothing.
+                objTest.Write(Path.Combine("Site 1", "Site 1.event.xml"), EventDataTests.Events("Site 1", EventDataTests.Block(EventDataBlockTypes.NONE, "", 600)).GetXMLData());
+                objCharts.Received.Clear();
+                DataBase.RecurseLoggedData(objTest.Host, objDataBase.RootPWObject, "Charts", EventDataBlockTypes.RainGauge);
+                Assert.Single(objCharts.ReceivedOf("sentloggeddata"));
             }
         }
 
@@ -134,6 +140,27 @@ namespace DalleRex.Tests
                 Assert.True(File.Exists(objTest.PathOf(Path.Combine("Site 9", "Site 9.setup.xml"))));
                 LoggingFunction objCopied = objDataBase.GetLoggedData(objTest.PathOf(Path.Combine("Site 9", "Flow1.log.xml")));
                 Assert.Equal(1.5, objCopied.LoggedDataBlocks[0].DataReadings[0]);
+
+                // Copied again, the site's logs are appended on Yes, and a temp folder left with a
+                // file in it goes.
+                string strTemp = Path.Combine(Path.GetTempPath(), "Site 9");
+                Directory.CreateDirectory(strTemp);
+                File.WriteAllText(Path.Combine(strTemp, "left.txt"), "");
+                System.Windows.Forms.Timer objYes = new System.Windows.Forms.Timer();
+                objYes.Tick += delegate
+                {
+                    foreach (System.Windows.Forms.Form objQuestion in new ArrayList(System.Windows.Forms.Application.OpenForms))
+                    {
+                        objYes.Stop();
+                        objQuestion.AcceptButton.PerformClick();
+                    }
+                };
+                objYes.Start();
+                objDataBase.CopyCEData(objSite, ref blnAppended);
+                Assert.True(blnAppended);
+                Assert.False(Directory.Exists(strTemp));
+
+                Assert.False(objDataBase.CopyCEData(new PDAPWObject(ObjectType.Log, "Flow9.log.xml", objSite), ref blnAppended));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
@@ -40,6 +41,8 @@ namespace DalleRex.Tests
                 Assert.Equal(new DateTime(2024, 1, 1, 0, 5, 0), objEvents.StartTime);
                 Assert.Equal(new DateTime(2024, 1, 1, 10, 0, 0), objEvents.EndTime);
                 Assert.False(objDataBase.GetDateRange(objSite3, ObjectType.LoggingFunction, ref dtStart, ref dtEnd));
+                File.Delete(objTest.PathOf(Path.Combine("Site 1", "Site 1.event.xml")));
+                Assert.False(objDataBase.GetDateRange(objSite1, ObjectType.EventData, ref dtStart, ref dtEnd));
 
                 Assert.Equal(objTest.Folder, objTest.Exec("getdatabaselocation", null).ArgOut);
                 Assert.Same(objDataBase, objTest.Exec("getdatabase", null).ArgOut);

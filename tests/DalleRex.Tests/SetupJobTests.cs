@@ -119,6 +119,7 @@ namespace DalleRex.Tests
                 PWObject objSite1 = objDataBase.FindObject("Site 1", ObjectType.Site, null, false);
                 LoggingFunctionTests.Function("Site 1 W", "Flow7", LoggingFunctionTests.Block(0, 1)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 1", "Flow7.log.xml")));
                 PWObject objFlow7 = PWObject.Create(ObjectType.LoggingFunction, "Flow7", objSite1);
+                File.Delete(objTest.PathOf(Path.Combine("Site 1", "Site 1.event.xml")));
                 objDataBase.OriginalCheckForVirtualConfig(objSite1, "Site 1 W");
                 PWObject objW = objDataBase.FindObject("Site 1 W", ObjectType.Site, null, false);
                 Assert.Same(objW, objFlow7.Parent);

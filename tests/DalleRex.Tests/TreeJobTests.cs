@@ -70,6 +70,26 @@ namespace DalleRex.Tests
         }
 
         [Fact]
+        public void J9_a_renamed_virtual_site_keeps_its_logs_in_its_real_site_s_folder()
+        {
+            using (TestDatabase objTest = new TestDatabase())
+            {
+                SampleDatabase.Write(objTest);
+                LoggerConfig objConfig = SetupJobTests.Config("Site 3", "Family A", "", "");
+                objConfig.HasVirtualSite = true;
+                objConfig.VirtualSiteName = "Site 3 V";
+                objTest.Write(Path.Combine("Site 3", "Site 3.virtual.setup.xml"), objConfig.GetXMLData());
+                LoggingFunctionTests.Function("Site 3 V", "Volume2", LoggingFunctionTests.Block(0, 1.5)).GetXMLData().Save(objTest.PathOf(Path.Combine("Site 3", "Volume2.log.xml")));
+                DataBase objDataBase = objTest.Open();
+
+                Assert.True(objDataBase.RenamePWObject(objDataBase.FindObject("Site 3 V", ObjectType.Site, null, false), "Site 3 W"));
+
+                objTest.Open();
+                Assert.Equal("Site Site 3 W(LoggingFunction Volume2)", OpenDatabaseTests.Tree(objTest.DataBase.FindObject("Site 3 W", ObjectType.Site, null, false)));
+            }
+        }
+
+        [Fact]
         public void J9_a_sub_group_may_take_the_name_of_a_sub_group_in_another_group()
         {
             using (TestDatabase objTest = new TestDatabase())

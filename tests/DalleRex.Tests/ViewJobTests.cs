@@ -60,6 +60,14 @@ namespace DalleRex.Tests
                 Assert.False(objDataBase.RemoveView(objRenamed));
                 Assert.True(objDataBase.AddView(objRenamed));
                 Assert.False(objDataBase.AddView(objRenamed));
+
+                // Views without a statement match no site and are read back.
+                objRenamed = objRenamed.ShallowCopy();
+                objRenamed.Statement = null;
+                objDataBase.UpdateViews(new List<DynamicGroup> { objRenamed, new DynamicGroup("Empty") });
+                Assert.Empty(objDataBase.Views[0].MatchingSites);
+                objTest.Open();
+                Assert.Equal(new[] { "Renamed False", "Empty False" }, new List<DynamicGroup>(objTest.DataBase.Views).ConvertAll(v => v.Name + " " + v.HasStatement).ToArray());
             }
         }
 
