@@ -608,9 +608,9 @@ namespace DalleRex.DataBaseLibrary
 
             // This relies on the ObjectType ordering: any type above Site is a direct child of a
             // site, so one step up the tree reaches it.
-            if ((int)a_objPWObject.DataObjectType > (int)ObjectType.Site)
+            if (a_objPWObject.DataObjectType > ObjectType.Site)
             {
-                objSitePWObject = a_objPWObject.Parent as PWObject;
+                objSitePWObject = a_objPWObject.Parent;
             }
 			return objSitePWObject;
 		}
@@ -780,7 +780,7 @@ namespace DalleRex.DataBaseLibrary
 					{
 						// An unparsable Type falls back to General instead of failing the whole
 						// read.
-						loggingFunction.Type = (LoggingFunctionType)LoggingFunctionType.Parse(GetQuotedValue(values[n]));
+						loggingFunction.Type = LoggingFunctionType.Parse(GetQuotedValue(values[n]));
 					}
 					catch (Exception ex)
 					{
@@ -788,14 +788,14 @@ namespace DalleRex.DataBaseLibrary
 						loggingFunction.Type = (LoggingFunctionType)LoggingFunctionEnum.General;
 					}
 					n++;
-					loggingFunction.ReadingsType = (ReadingsType)ReadingsType.Parse(GetQuotedValue(values[n]));
+					loggingFunction.ReadingsType = ReadingsType.Parse(GetQuotedValue(values[n]));
 					n++;
 					int iInterval = int.Parse(GetQuotedValue(values[n]));
 					// The interval is stored in seconds. For example, "900" gives a 15-minute
 					// TimeSpan.
 					loggingFunction.DataInterval = new TimeSpan(0, 0, 0, iInterval, 0);
 					n++;
-					loggingFunction.DataUnits = (DataUnitsType)DataUnitsType.Parse(GetQuotedValue(values[n]));
+					loggingFunction.DataUnits = DataUnitsType.Parse(GetQuotedValue(values[n]));
 					// Without values, reading stops right after the header element.
 					finished = !bGetValues;
 				}
@@ -842,7 +842,7 @@ namespace DalleRex.DataBaseLibrary
                     double dblValue = double.Parse(GetQuotedValue(values[1]), (new LanguageConversion()).NumberFormat);
                     // A reading equal to NO_VALUE marks a gap. Any other reading marks the block
                     // as having values.
-                    dataBlock.m_bHasGaps = dataBlock.m_bHasGaps || dblValue == (double)LoggingFunction.NO_VALUE;
+                    dataBlock.m_bHasGaps = dataBlock.m_bHasGaps || dblValue == LoggingFunction.NO_VALUE;
                     dataBlock.m_bHasValues = dataBlock.m_bHasValues || dblValue != LoggingFunction.NO_VALUE;
                     dataBlock.DataReadings.Add(dblValue);
                 }
@@ -903,7 +903,7 @@ namespace DalleRex.DataBaseLibrary
             }
             // A leaf node resolves its folder through its parent. A referenced site uses the
             // folder of the site it references.
-            PWObject objSitePWObject = (pwObject.IsLeafNode() == true)?(pwObject.Parent as PWObject):pwObject;
+            PWObject objSitePWObject = (pwObject.IsLeafNode() == true)?pwObject.Parent:pwObject;
             if (objSitePWObject != null)
             {
                 if (objSitePWObject.IsReferenced)
@@ -930,7 +930,7 @@ namespace DalleRex.DataBaseLibrary
 			if (a_objPWObject.DataObjectType == ObjectType.LoggingFunction)
 			{
 				string strXMLPath = "";
-                PWObject parent = a_objPWObject.Parent as PWObject;
+                PWObject parent = a_objPWObject.Parent;
                 if (parent != null)
                 {
                     if (parent.IsReferenced)
@@ -1075,7 +1075,7 @@ namespace DalleRex.DataBaseLibrary
 
                         if(loggingFunctionPWObject.DataObjectType!=ObjectType.Site)
                         {
-                            parentSite = loggingFunctionPWObject.GetAssociatedSite() as PWObject;
+                            parentSite = loggingFunctionPWObject.GetAssociatedSite();
                         }
                         else parentSite = loggingFunctionPWObject;
 
@@ -1976,7 +1976,7 @@ namespace DalleRex.DataBaseLibrary
 				                    string newPath = Path.Combine(m_strDataBaseLoc, siteName);
                                     // A folder is made only for types above Enterprise. Child
                                     // objects use their site's folder name.
-                                    if (((int)ePWObjectType > (int)ObjectType.Enterprise) && !Directory.Exists(newPath))
+                                    if ((ePWObjectType > ObjectType.Enterprise) && !Directory.Exists(newPath))
 				                    {
 					                    Directory.CreateDirectory(newPath);
 				                    }
@@ -2061,7 +2061,7 @@ namespace DalleRex.DataBaseLibrary
 			lock (LockObject())
 			{
 				// Types at or below DataBase cannot be removed, so the root stays.
-				if((int)a_objPWObject.DataObjectType > (int) ObjectType.DataBase)
+				if(a_objPWObject.DataObjectType > ObjectType.DataBase)
 				{
                     Cursor current = Cursor.Current;
                     Cursor.Current = Cursors.WaitCursor;
@@ -2132,7 +2132,7 @@ namespace DalleRex.DataBaseLibrary
 						{
 							// The structure file is rewritten only for types up to Site.
 							// Data-level removals leave it as is.
-							if((int)a_objPWObject.DataObjectType <= (int)ObjectType.Site)
+							if(a_objPWObject.DataObjectType <= ObjectType.Site)
 							{
 								m_fileStructure.SaveFileStructure(DataBaseLocation,this);
 							}
@@ -2176,7 +2176,7 @@ namespace DalleRex.DataBaseLibrary
             LoggerConfig objLoggerConfig = null;
 			lock (LockObject())
 			{
-				if((int)objPWObject.DataObjectType > (int) ObjectType.DataBase && (strAllowLoggedData||((int)objPWObject.DataObjectType <= (int)ObjectType.Site)))
+				if(objPWObject.DataObjectType > ObjectType.DataBase && (strAllowLoggedData||(objPWObject.DataObjectType <= ObjectType.Site)))
 				{
 					if(DataBase.IsLegalPWObjectName(ref strNewName))
 					{
@@ -2187,7 +2187,7 @@ namespace DalleRex.DataBaseLibrary
 						PWObject objParent = (objPWObject.DataObjectType != ObjectType.Site 
                                             && objPWObject.DataObjectType != ObjectType.EnterpriseGroup 
                                             && objPWObject.DataObjectType != ObjectType.Enterprise)?
-							(objPWObject.Parent as PWObject):null;
+							objPWObject.Parent:null;
 						PWObject test = Manager.FindObject(strNewName, objPWObject.DataObjectType, objParent, false);
 						// A name taken by another object is refused. A change of case only is
 						// allowed, and then no files move.
@@ -2667,7 +2667,7 @@ namespace DalleRex.DataBaseLibrary
 
             if (virtualSite == null)
             {
-                virtualSite = AddPWObject(a_strVirtualSiteName, ObjectType.Site, objPWSiteObject.Parent as PWObject);
+                virtualSite = AddPWObject(a_strVirtualSiteName, ObjectType.Site, objPWSiteObject.Parent);
                 virtualSite.LoggerFamily = objPWSiteObject.LoggerFamily;
             }
 
@@ -2692,7 +2692,7 @@ namespace DalleRex.DataBaseLibrary
 
             if (objVirtualSite == null)
             {
-                objVirtualSite = PWObject.Create(CommonData.ObjectType.Site,a_strVirtualSiteName,objPWSiteObject.Parent as PWObject);
+                objVirtualSite = PWObject.Create(CommonData.ObjectType.Site,a_strVirtualSiteName,objPWSiteObject.Parent);
             }
             objVirtualSite.CustomValues["PhoneNumber"] = objPWSiteObject.PhoneNumber;
             objVirtualSite.CustomValues["VirtualSite"] = true;
@@ -2935,8 +2935,8 @@ namespace DalleRex.DataBaseLibrary
 
 			// A normal move allows only types above DataBase and up to Site, and the parent must
 			// actually change.
-			return ((int)objPWObject.DataObjectType > (int)ObjectType.DataBase &&
-				(int)objPWObject.DataObjectType <= (int)ObjectType.Site &&
+			return (objPWObject.DataObjectType > ObjectType.DataBase &&
+				objPWObject.DataObjectType <= ObjectType.Site &&
 				blnCanMove != false &&
 				objPWObject.Parent != objNewParentPWObject);
 		}
@@ -3054,7 +3054,7 @@ namespace DalleRex.DataBaseLibrary
             {
                 EventDataBlockTypes eType = (a_objPWObject.CustomValues.ContainsKey("EventDataType")) ? (EventDataBlockTypes)a_objPWObject.CustomValues["EventDataType"] : EventDataBlockTypes.ALL;
                 string strChannel = (a_objPWObject.CustomValues.ContainsKey("Channel")) ? (string)a_objPWObject.CustomValues["Channel"] : "";
-                EventData objMasterEv = GetEventData(a_objPWObject.Parent as PWObject, EventDataBlockTypes.ALL);
+                EventData objMasterEv = GetEventData(a_objPWObject.Parent, EventDataBlockTypes.ALL);
                 EventDataBlock objEventData = null;
                 if (eType != EventDataBlockTypes.ALL && objMasterEv != null)
                 {
@@ -3066,15 +3066,15 @@ namespace DalleRex.DataBaseLibrary
                     {
                         // Entries are taken to be in time order: the first one is the earliest and
                         // the last one the latest.
-                        if ((objEventData.EventDataEntries[0] as EventEntry).EventTime < datetimerange.StartTime)
+                        if (objEventData.EventDataEntries[0].EventTime < datetimerange.StartTime)
                         {
                             datetimerange.Valid = true;
-                            datetimerange.StartTime = (objEventData.EventDataEntries[0] as EventEntry).EventTime;
+                            datetimerange.StartTime = objEventData.EventDataEntries[0].EventTime;
                         }
-                        if ((objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1] as EventEntry).EventTime > datetimerange.EndTime)
+                        if (objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1].EventTime > datetimerange.EndTime)
                         {
                             datetimerange.Valid = true;
-                            datetimerange.EndTime = (objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1] as EventEntry).EventTime;
+                            datetimerange.EndTime = objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1].EventTime;
                         }
 
                         EventDataBlock objReadBackData = objMasterEv.GetEventDataBlock(EventDataBlockTypes.NONE,"");
@@ -3110,7 +3110,7 @@ namespace DalleRex.DataBaseLibrary
         private PWObject MergeObject(PWObject a_objPWObject, object a_objDatabase, bool bPWObjectStart)
         {
             DataBase objSourceDatabase = (DataBase)a_objDatabase;
-            PWObject objParent = a_objPWObject.Parent as PWObject;
+            PWObject objParent = a_objPWObject.Parent;
             if (objParent != null)
             {
                 if (objParent.DataObjectType != ObjectType.DataBase)

@@ -93,14 +93,14 @@ namespace DalleRex.DataBaseLibrary
         /// </summary>
         public PWObject FindSiteFromChild(PWObject childPW)
         {
-            PWObject parentPW = childPW.Parent as PWObject;
+            PWObject parentPW = childPW.Parent;
 
             while (parentPW != null)
             {
                 if (parentPW.DataObjectType == ObjectType.Site)
                     return parentPW;
 
-                parentPW = parentPW.Parent as PWObject;
+                parentPW = parentPW.Parent;
             }
 
             return null;
