@@ -241,7 +241,6 @@ namespace DalleRex.DataBaseLibrary
                 //now load from the file
                 if (File.Exists(filePath))
                 {
-                    PWObject rootNode = pwRoot;
                     fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                     xmlReader = XmlReader.Create(fs);
                     bool bRead = true;
@@ -273,11 +272,11 @@ namespace DalleRex.DataBaseLibrary
                                 // sites placed directly under the tree.
                                 case FS_SITE:
                                     {
-                                        matchingSites.Add(AddSite(xmlReader, rootNode));
+                                        matchingSites.Add(AddSite(xmlReader, pwRoot));
                                         break;
                                     }
                                 case FS_GROUP:
-                                    matchingSites.AddRange(AddGroup(xmlReader, rootNode));
+                                    matchingSites.AddRange(AddGroup(xmlReader, pwRoot));
                                     break;
                                 case FS_Views:
                                     // The list is replaced rather than extended, so only the last
@@ -293,17 +292,11 @@ namespace DalleRex.DataBaseLibrary
                                         nt = xmlReader.GetAttribute(FS_EXPANDED);
                                         if (nt != null)
                                         {
-                                            rootNode.IsExpanded = System.Boolean.Parse(nt);
+                                            pwRoot.IsExpanded = System.Boolean.Parse(nt);
                                         }
 
                                         nt = xmlReader.GetAttribute(FS_VERSION);
-                                        if (System.Int32.TryParse(nt, out nVersion))
-                                        {
-                                        }
-                                        else
-                                        {
-                                            nVersion = 0;
-                                        }
+                                        System.Int32.TryParse(nt, out nVersion);
 
                                         break;
                                     }
@@ -312,7 +305,7 @@ namespace DalleRex.DataBaseLibrary
                                         // Boolean.Parse throws on a missing attribute, and the
                                         // general handler below turns that into
                                         // FatalDataBaseException.
-                                        rootNode.IsExpanded = Boolean.Parse(xmlReader.GetAttribute(FS_EXPANDED));
+                                        pwRoot.IsExpanded = Boolean.Parse(xmlReader.GetAttribute(FS_EXPANDED));
                                         break;
                                     }
                             }
@@ -327,7 +320,7 @@ namespace DalleRex.DataBaseLibrary
                     // site is tested.
                     RunViewMatch(views, matchingSites, false);
 
-                    db.AddPWObjectTree(rootNode);
+                    db.AddPWObjectTree(pwRoot);
                 }
                 else
                 {

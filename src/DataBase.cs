@@ -663,8 +663,7 @@ namespace DalleRex.DataBaseLibrary
 				try
 				{
 					System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(type);
-					object val = ser.Deserialize(stream);
-					objLog = val as ISaveableData;
+					objLog = ser.Deserialize(stream) as ISaveableData;
 				}
 				finally
 				{
@@ -695,9 +694,8 @@ namespace DalleRex.DataBaseLibrary
 				objObjectData.SiteName = string.Format("{0} {1}", DalleRex.DataBaseLibrary.Language.srNewSite, numberimports);
 			}
 			string locationPath = GetLoggingObjectFilePath(objObjectData);
-			PWObject objNodePath = null;
 			// FindObject is called with create set, so the site node exists after this line.
-			objNodePath = Manager.FindObject(objObjectData.SiteName, ObjectType.Site, this.Manager.Root,true);
+			PWObject objNodePath = Manager.FindObject(objObjectData.SiteName, ObjectType.Site, this.Manager.Root,true);
 			if (!File.Exists(locationPath))
 			{
 				// A node is added only when the data file is new. An existing file is overwritten
@@ -874,14 +872,12 @@ namespace DalleRex.DataBaseLibrary
             // The text is split on double quotes and the first non-empty piece is returned,
             // whether or not it was quoted. Callers pass the text after '=', which starts with the
             // quote. Only &amp; is unescaped.
-            string tempvalue = "";
             string[] split = source.Split('\"');
             foreach (string outputvalue in split)
             {
                 if (outputvalue != "")
                 {
-                    tempvalue = (ReplaceXMLSpecialCharacters(outputvalue));
-                    return tempvalue;
+                    return ReplaceXMLSpecialCharacters(outputvalue);
                 }
             }
             return "";
@@ -890,8 +886,7 @@ namespace DalleRex.DataBaseLibrary
 
         private static string ReplaceXMLSpecialCharacters(string source)
         {
-            string amp = "&amp;";
-            return source.Replace(amp, "&");
+            return source.Replace("&amp;", "&");
         }
 
         public string GetDirectoryPath(PWObject pwObject)
@@ -1114,8 +1109,7 @@ namespace DalleRex.DataBaseLibrary
 
                     savedLoggingFunction.SiteName = savingSiteName;
 
-                    XmlDocument xmlDocument = new XmlDocument();
-                    xmlDocument = savedLoggingFunction.GetXMLData();
+                    XmlDocument xmlDocument = savedLoggingFunction.GetXMLData();
                     try
                     {
                         xmlDocument.Save(matchingFilePath);
@@ -1252,8 +1246,7 @@ namespace DalleRex.DataBaseLibrary
 					}
 				}
 
-					string strTypePath = "";
-					string strFullSitePath = Path.Combine(m_strDataBaseLoc, pwObject==null?strTypePath:pwObject.Name);
+					string strFullSitePath = Path.Combine(m_strDataBaseLoc, pwObject==null?"":pwObject.Name);
 					if (!Directory.Exists(strFullSitePath))
 					{
 						Directory.CreateDirectory(strFullSitePath);
@@ -1748,8 +1741,7 @@ namespace DalleRex.DataBaseLibrary
 
 		public object GetConfigData(PWObject a_objPWObject, Type type, object[] typeArgs)
 		{
-			object configData = GetConfigData(GetPath(a_objPWObject), type, typeArgs);
-			return configData;
+			return GetConfigData(GetPath(a_objPWObject), type, typeArgs);
 		}
 
 		public object GetConfigData(string filenName, Type type, object[] typeArgs)
@@ -1765,8 +1757,7 @@ namespace DalleRex.DataBaseLibrary
 		private LoggerConfig GetConfigData(PWObject a_objPWObject,string strFileName, Type typLoggerConfig)
         {
 			LoggerConfig loggerConfig = Activator.CreateInstance(typLoggerConfig) as LoggerConfig;
-			loggerConfig = GetConfigData(strFileName, loggerConfig);
-			return loggerConfig;
+			return GetConfigData(strFileName, loggerConfig);
 		}
 
 		public LoggerConfig GetConfigData(string strFileName, LoggerConfig loggerConfig)
@@ -1804,7 +1795,6 @@ namespace DalleRex.DataBaseLibrary
 		{
 			LoggerConfig loggerConfigTemp = null;       
             LoggerConfig loggerConfig = GetConfigData(a_objPWObject, strFileName, typeof(LoggerConfig));
-	        LoggerConfig loggerConfigFinal = loggerConfig;
             if (loggerConfig != null)
 			{
 				if (bAutoDetectConfigType && loggerConfig.LoggerFamily!=null && loggerConfig.LoggerFamily.Length>0)
@@ -1814,7 +1804,6 @@ namespace DalleRex.DataBaseLibrary
                     PlugCmd objPlugCmd = new PlugCmd(this, "", "getloggerconfig", loggerConfig.LoggerFamily);
                     ArrayList alReturn;
 					m_objHost.ExecuteReturn(objPlugCmd,out alReturn);
-					loggerConfigTemp = null;
 					if (alReturn!=null)
 					{
 						foreach (object obj in alReturn)
@@ -1829,7 +1818,7 @@ namespace DalleRex.DataBaseLibrary
 					}
 					// Without a family-specific answer, the file is loaded again into the base
 					// config.
-					if (loggerConfigTemp==null) loggerConfigTemp = loggerConfigFinal;
+					if (loggerConfigTemp==null) loggerConfigTemp = loggerConfig;
 					lock (LockObject())
 					{
 						loggerConfigTemp.LoadXMLData(strFileName);
@@ -2464,7 +2453,6 @@ namespace DalleRex.DataBaseLibrary
 
         private PWObject SendLoggedData(PWObject a_objPWObject, object a_strSourcePlugIn, bool bPWObjectStart)
         {
-            PWObject retVal = null;
             string strSourcePlugIn = (string)a_strSourcePlugIn;
             //Is The Current Node A Logging Function
             if (a_objPWObject.DataObjectType == ObjectType.LoggingFunction)
@@ -2480,7 +2468,7 @@ namespace DalleRex.DataBaseLibrary
                     m_objHost.Execute(plgCmd);
                 }
             }
-            return retVal;
+            return null;
         }
 
         public static string GetChannelNumberFromDescription(string strName)
@@ -2503,8 +2491,6 @@ namespace DalleRex.DataBaseLibrary
 
         private PWObject SendEventsAsLoggedData(PWObject a_objPWObject, object a_alArguments, bool bPWObjectStart)
         {
-            PWObject retVal = null;
-
             string strSourcePlugIn = (string)(a_alArguments as System.Collections.ArrayList)[0];
             EventDataBlockTypes eType = (EventDataBlockTypes)(a_alArguments as System.Collections.ArrayList)[1];
             string strChannel = "";
@@ -2563,7 +2549,7 @@ namespace DalleRex.DataBaseLibrary
                     }
                 }
             }
-            return retVal;
+            return null;
         }
 
         protected virtual int RenameProductDocument(XmlDocument objXMLDocument, string strNewName, string strOldName)
@@ -3414,8 +3400,7 @@ namespace DalleRex.DataBaseLibrary
                         // use the plain description.
                         strTemp = string.Format("{0} {1} {2}", objEventData.TypeDescription, strDescription, strChannel);
                     }
-                    PWObject tempObject = null;
-                    tempObject = FindObject(strTemp, ObjectType.EventData, objPWSiteObject, false);
+                    PWObject tempObject = FindObject(strTemp, ObjectType.EventData, objPWSiteObject, false);
                     if (tempObject == null)
                     {
                         tempObject = AddPWObject(strTemp, CommonData.ObjectType.EventData, objPWSiteObject, false);
@@ -3572,8 +3557,7 @@ namespace DalleRex.DataBaseLibrary
                     blnRetVal = true;
                     break;
                 case "geteventdata":
-                    EventData objEventData = GetEventData((PWObject)a_objCmd.ArgIn);
-                    a_objCmd.ArgOut = objEventData;
+                    a_objCmd.ArgOut = GetEventData((PWObject)a_objCmd.ArgIn);
                     blnRetVal = true;
                     break;
                 case "recurseloggeddata":
@@ -3598,8 +3582,7 @@ namespace DalleRex.DataBaseLibrary
                     }
                     break;
                 case "getdatabaselocation":
-                    string strDataBaseLocation = this.DataBaseLocation;
-                    a_objCmd.ArgOut = strDataBaseLocation;
+                    a_objCmd.ArgOut = this.DataBaseLocation;
                     blnRetVal = true;
                     break;
             }
@@ -3657,13 +3640,11 @@ namespace DalleRex.DataBaseLibrary
                     controlDatabaseProperties.HideUnits();
                 }
 
-                string strLanguageProperty = DalleRex.DataBaseLibrary.Language.srGeneral;
-                
                 //set the sitemask and the isSiteIDMask
                 controlDatabaseProperties.SiteIDMask = this.SiteIDMask;
                 controlDatabaseProperties.IsSiteIDMaskEnabled = this.IsSiteIDMaskEnabled;
 
-                return new PWTabPage[] { new PWTabPage(strLanguageProperty, this, controlDatabaseProperties) };
+                return new PWTabPage[] { new PWTabPage(DalleRex.DataBaseLibrary.Language.srGeneral, this, controlDatabaseProperties) };
             }
         }
         void PlugIn.IPlugBI.ApplyProperties(object sender, PlugInPropertiesEventArgs e)
