@@ -285,18 +285,18 @@ namespace DalleRex.DataBaseLibrary
                                     break;
                                 case FS_ROOT:
                                     {
-                                        string nt;
+                                        string strValue;
 
                                         // SaveFileStructure puts expanded on Tree, not on the root
                                         // element, so this is usually null.
-                                        nt = xmlReader.GetAttribute(FS_EXPANDED);
-                                        if (nt != null)
+                                        strValue = xmlReader.GetAttribute(FS_EXPANDED);
+                                        if (strValue != null)
                                         {
-                                            pwRoot.IsExpanded = System.Boolean.Parse(nt);
+                                            pwRoot.IsExpanded = System.Boolean.Parse(strValue);
                                         }
 
-                                        nt = xmlReader.GetAttribute(FS_VERSION);
-                                        System.Int32.TryParse(nt, out nVersion);
+                                        strValue = xmlReader.GetAttribute(FS_VERSION);
+                                        System.Int32.TryParse(strValue, out nVersion);
 
                                         break;
                                     }
@@ -364,9 +364,9 @@ namespace DalleRex.DataBaseLibrary
             return new StructureInfo(views, matchingSites);
         }
 
-        internal static bool RunViewMatch(List<DynamicGroup> dynamisGroups, PWObject site, bool remove)
+        internal static bool RunViewMatch(List<DynamicGroup> dynamicGroups, PWObject site, bool remove)
         {
-            return RunViewMatch(dynamisGroups, new List<PWObject>(){site}, remove);
+            return RunViewMatch(dynamicGroups, new List<PWObject>(){site}, remove);
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace DalleRex.DataBaseLibrary
         /// statement matches no site. With remove set, a matching member is also taken out, but
         /// that alone leaves the result false.
         /// </summary>
-        internal static bool RunViewMatch(List<DynamicGroup> dynamisGroups, List<PWObject> sites, bool remove)
+        internal static bool RunViewMatch(List<DynamicGroup> dynamicGroups, List<PWObject> sites, bool remove)
         {
             bool matchfound = false;
             sites.ForEach(pwsite =>
@@ -395,7 +395,7 @@ namespace DalleRex.DataBaseLibrary
                                                                            pwsite.Name)
                                                         };
 
-                                  dynamisGroups.ForEach(view =>
+                                  dynamicGroups.ForEach(view =>
                                     {
                                         bool match = false;
                                         if (view.HasStatement)

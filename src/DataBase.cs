@@ -85,16 +85,16 @@ namespace DalleRex.DataBaseLibrary
 
         public bool AddView(DynamicGroup view)
         {
-            bool exists = false;
+            bool added = false;
 
             // The assignment inside the condition makes the return value true only when the view
-            // was not already held and has just been added. The variable name says the opposite.
-            if (exists = !ViewExists(view))
+            // was not already held and has just been added.
+            if (added = !ViewExists(view))
             {
                 m_Views.Add(view);
             }
 
-            return exists;
+            return added;
         }
 
         public bool RemoveView(DynamicGroup view)
@@ -397,11 +397,11 @@ namespace DalleRex.DataBaseLibrary
                     ArrayList alReturn = new ArrayList();
                     objPlugCmd = new PlugCmd(this, "Mobile Device", "getrapiobject", this.m_objRapi);
                     this.m_objHost.ExecuteReturn(objPlugCmd, out alReturn);
-                    foreach (PlugCmd objPlugCmd1 in alReturn)
+                    foreach (PlugCmd objReplyCmd in alReturn)
                     {
-                        if (objPlugCmd1.ArgOut != null)
+                        if (objReplyCmd.ArgOut != null)
                         {
-                            foreach (RAPI objReturn in (ArrayList)objPlugCmd1.ArgOut)
+                            foreach (RAPI objReturn in (ArrayList)objReplyCmd.ArgOut)
                             {
                                 m_objRapi = objReturn;
                             }
@@ -418,11 +418,11 @@ namespace DalleRex.DataBaseLibrary
 					ArrayList alReturnValues = new ArrayList();
 					objPlugCmd = new PlugCmd(this, "Mobile Device", "getpdadataBaseLocation", null);
 					this.m_objHost.ExecuteReturn(objPlugCmd, out alReturnValues);
-					foreach (PlugCmd objPlugCmd1 in alReturnValues)
+					foreach (PlugCmd objReplyCmd in alReturnValues)
 					{
-						if (objPlugCmd1.ArgOut != null)
+						if (objReplyCmd.ArgOut != null)
 						{
-							foreach (string objReturn in (ArrayList)objPlugCmd1.ArgOut)
+							foreach (string objReturn in (ArrayList)objReplyCmd.ArgOut)
 							{
 								// The device database folder comes from the host on each site
 								// copy. If several answers arrive, the last one wins.
@@ -1302,11 +1302,11 @@ namespace DalleRex.DataBaseLibrary
 				else if (!objEventData.IsEmpty)
 				{
 					string description = objEventData.FullDescription;
-					int num = 0;
+					int i = 0;
 					while (Manager.FindObject(description, ObjectType.EventData, pwObject, false) != null)
 					{
-						num++;
-						description = objEventData.FullDescription + num.ToString();
+						i++;
+						description = objEventData.FullDescription + i.ToString();
 					}
                     if (pwObject != null)
                     {
@@ -1744,13 +1744,13 @@ namespace DalleRex.DataBaseLibrary
 			return GetConfigData(GetPath(a_objPWObject), type, typeArgs);
 		}
 
-		public object GetConfigData(string filenName, Type type, object[] typeArgs)
+		public object GetConfigData(string fileName, Type type, object[] typeArgs)
 		{
 			// The type needs a constructor that matches typeArgs. If it is not a LoggerConfig,
 			// nothing is loaded.
 			object configData = Activator.CreateInstance(type, typeArgs);
 			LoggerConfig loggerConfig = configData as LoggerConfig;
-			GetConfigData(filenName,loggerConfig);
+			GetConfigData(fileName,loggerConfig);
 			return configData;
 		}
 
@@ -1989,10 +1989,10 @@ namespace DalleRex.DataBaseLibrary
 	                    }
                         if (objPWObject != null)
                         {
-                            string bSite = GetDirectoryPath(objPWObject)+"\\"+PWObject.GetDerivedSiteFileName(objPWObject.Name);
+                            string strDerivedSiteFile = GetDirectoryPath(objPWObject)+"\\"+PWObject.GetDerivedSiteFileName(objPWObject.Name);
                             // The derived-site flag comes only from whether the marker file exists
                             // in the object's folder.
-                            objPWObject.IsDerivedSite = File.Exists(bSite);
+                            objPWObject.IsDerivedSite = File.Exists(strDerivedSiteFile);
                         }			
 	                }
 	                else
@@ -2157,15 +2157,15 @@ namespace DalleRex.DataBaseLibrary
 		/// </summary>
 		/// <param name="objPWObject"></param>
 		/// <param name="strNewName"></param>
-		/// <param name="strAllowLoggedData"></param>
+		/// <param name="blnAllowLoggedData"></param>
 		/// <returns></returns>
-        private bool RenamePWObject(PWObject objPWObject, string strNewName, bool strAllowLoggedData)
+        private bool RenamePWObject(PWObject objPWObject, string strNewName, bool blnAllowLoggedData)
 		{
 			bool blnRetVal = false;
             LoggerConfig objLoggerConfig = null;
 			lock (LockObject())
 			{
-				if(objPWObject.DataObjectType > ObjectType.DataBase && (strAllowLoggedData||(objPWObject.DataObjectType <= ObjectType.Site)))
+				if(objPWObject.DataObjectType > ObjectType.DataBase && (blnAllowLoggedData||(objPWObject.DataObjectType <= ObjectType.Site)))
 				{
 					if(DataBase.IsLegalPWObjectName(ref strNewName))
 					{
@@ -2177,10 +2177,10 @@ namespace DalleRex.DataBaseLibrary
                                             && objPWObject.DataObjectType != ObjectType.EnterpriseGroup 
                                             && objPWObject.DataObjectType != ObjectType.Enterprise)?
 							objPWObject.Parent:null;
-						PWObject test = Manager.FindObject(strNewName, objPWObject.DataObjectType, objParent, false);
+						PWObject objExisting = Manager.FindObject(strNewName, objPWObject.DataObjectType, objParent, false);
 						// A name taken by another object is refused. A change of case only is
 						// allowed, and then no files move.
-						if (test == null || source.ToUpper() == destination.ToUpper())
+						if (objExisting == null || source.ToUpper() == destination.ToUpper())
 						{
                             if (objPWObject.DataObjectType == ObjectType.Site)
 							{
@@ -2436,19 +2436,19 @@ namespace DalleRex.DataBaseLibrary
 				eType = (EventDataBlockTypes)System.Enum.Parse(typeof(EventDataBlockTypes), strEventDataBlockType, true);
 			}
 			ArrayList alArgs = new ArrayList();
-			ArrayList alReturnedbjects = new ArrayList();
+			ArrayList alReturnedObjects = new ArrayList();
 			alArgs.Add(a_objPWObject);
 			alArgs.Add(strDestinationPlugInName);
 			alArgs.Add(eType);
             // Both commands share one argument list. Event data is asked for only when a block
             // type is given, and the second reply list replaces the first.
-            bool blnReturn = a_objHost.ExecuteReturn(new PlugCmd(null, "Database", "recurseloggeddata", alArgs), out alReturnedbjects);
+            bool blnReturn = a_objHost.ExecuteReturn(new PlugCmd(null, "Database", "recurseloggeddata", alArgs), out alReturnedObjects);
             if (strEventDataBlockType != "")
             {
-                blnReturn = blnReturn && a_objHost.ExecuteReturn(new PlugCmd(null, "Database", "recurseeventsloggeddata", alArgs), out alReturnedbjects);
+                blnReturn = blnReturn && a_objHost.ExecuteReturn(new PlugCmd(null, "Database", "recurseeventsloggeddata", alArgs), out alReturnedObjects);
             }
 			if (!blnReturn) return null;
-			return alReturnedbjects;
+			return alReturnedObjects;
 		}
 
         private PWObject SendLoggedData(PWObject a_objPWObject, object a_strSourcePlugIn, bool bPWObjectStart)
@@ -2584,12 +2584,12 @@ namespace DalleRex.DataBaseLibrary
             // illegal.
             strName = strName.Trim();
 			bool blnRetVal = true;
-			char[] blnInvalidChars = new char[ILLEGAL_CHARS.Length];
-			for (int i = 0; i < blnInvalidChars.Length; i++)
+			char[] achrInvalidChars = new char[ILLEGAL_CHARS.Length];
+			for (int i = 0; i < achrInvalidChars.Length; i++)
 			{
-				blnInvalidChars[i] = ILLEGAL_CHARS[i];
+				achrInvalidChars[i] = ILLEGAL_CHARS[i];
 			}
-			if (strName.IndexOfAny(blnInvalidChars) >= 0)
+			if (strName.IndexOfAny(achrInvalidChars) >= 0)
 			{
 				blnRetVal = false;
 			}
@@ -2762,9 +2762,9 @@ namespace DalleRex.DataBaseLibrary
                     {
                         Directory.CreateDirectory(a_strLocation);
                     }
-                    catch (System.IO.IOException ex1)
+                    catch (System.IO.IOException ex)
                     {
-                        strMessage = string.Format("{0} {1}", DalleRex.DataBaseLibrary.Language.srUnabkeToCreateDirectory, ex1.ToString());
+                        strMessage = string.Format("{0} {1}", DalleRex.DataBaseLibrary.Language.srUnableToCreateDirectory, ex.ToString());
                     }
                 }
                 else
@@ -2779,8 +2779,8 @@ namespace DalleRex.DataBaseLibrary
                     // database is rebuilt from the new folder.
                     this.m_strDataBaseLoc = RegSetDataBaseLocation(this.RegDir, a_strLocation);
 
-                    PlugCmd a_objCmd = new PlugCmd(null, "AutomaticBackup", "updatedatabaselocation", true);
-                    this.m_objHost.Execute(a_objCmd);
+                    PlugCmd objPlugCmd = new PlugCmd(null, "AutomaticBackup", "updatedatabaselocation", true);
+                    this.m_objHost.Execute(objPlugCmd);
 
 					this.PopulateData(true);
 				}
@@ -2938,8 +2938,8 @@ namespace DalleRex.DataBaseLibrary
             ArrayList alReturn = new ArrayList();
             bool blnResponseSet = a_objHost.ExecuteReturn(objPlugCmd, out alReturn);
 			// This assumes at least one reply from the host.
-			PlugCmd  args = (PlugCmd)alReturn[0];
-			return (blnResponseSet && (bool)args.ArgOut);
+			PlugCmd objReply = (PlugCmd)alReturn[0];
+			return (blnResponseSet && (bool)objReply.ArgOut);
 		}
 
 		public bool ContainsSites(PWObject objPWObject)
@@ -2951,8 +2951,8 @@ namespace DalleRex.DataBaseLibrary
 			PlugCmd objPlugCmd = new PlugCmd(null, "DataBase", "containssites", a_objPWObject); 
             ArrayList alReturn = new ArrayList();
             bool blnResponseSet = a_objHost.ExecuteReturn(objPlugCmd, out alReturn);
-			PlugCmd  args = (PlugCmd)alReturn[0];
-			return (blnResponseSet && (bool)args.ArgOut);
+			PlugCmd objReply = (PlugCmd)alReturn[0];
+			return (blnResponseSet && (bool)objReply.ArgOut);
 		}
 		public bool ContainsEvents(PWObject objPWObject)
 		{
@@ -2963,8 +2963,8 @@ namespace DalleRex.DataBaseLibrary
 			PlugCmd objPlugCmd =new PlugCmd(null, "DataBase", "containsevents", a_objPWObject); 
             ArrayList alReturn =new ArrayList();
             bool blnResponseSet = a_objHost.ExecuteReturn(objPlugCmd, out alReturn);
-			PlugCmd  args = (PlugCmd)alReturn[0];
-			return (blnResponseSet && (bool)args.ArgOut);
+			PlugCmd objReply = (PlugCmd)alReturn[0];
+			return (blnResponseSet && (bool)objReply.ArgOut);
 
 		}
 		public bool ContainsConfig(PWObject objPWObject)
@@ -2976,8 +2976,8 @@ namespace DalleRex.DataBaseLibrary
 			PlugCmd objPlugCmd =new PlugCmd(null, "DataBase", "containsconfig", a_objPWObject); 
             ArrayList alReturn =new ArrayList();
             bool blnResponseSet = a_objHost.ExecuteReturn(objPlugCmd, out alReturn);
-			PlugCmd  args = (PlugCmd)alReturn[0];
-			return (blnResponseSet && (bool)args.ArgOut);
+			PlugCmd objReply = (PlugCmd)alReturn[0];
+			return (blnResponseSet && (bool)objReply.ArgOut);
         }
 
         #endregion
@@ -3041,26 +3041,26 @@ namespace DalleRex.DataBaseLibrary
                 EventDataBlockTypes eType = (a_objPWObject.CustomValues.ContainsKey("EventDataType")) ? (EventDataBlockTypes)a_objPWObject.CustomValues["EventDataType"] : EventDataBlockTypes.ALL;
                 string strChannel = (a_objPWObject.CustomValues.ContainsKey("Channel")) ? (string)a_objPWObject.CustomValues["Channel"] : "";
                 EventData objMasterEv = GetEventData(a_objPWObject.Parent, EventDataBlockTypes.ALL);
-                EventDataBlock objEventData = null;
+                EventDataBlock objEventDataBlock = null;
                 if (eType != EventDataBlockTypes.ALL && objMasterEv != null)
                 {
-                    objEventData = objMasterEv.GetEventDataBlock(eType, strChannel);
+                    objEventDataBlock = objMasterEv.GetEventDataBlock(eType, strChannel);
                 }
                 if (objMasterEv != null)
                 {
-                    if (objEventData != null)
+                    if (objEventDataBlock != null)
                     {
                         // Entries are taken to be in time order: the first one is the earliest and
                         // the last one the latest.
-                        if (objEventData.EventDataEntries[0].EventTime < datetimerange.StartTime)
+                        if (objEventDataBlock.EventDataEntries[0].EventTime < datetimerange.StartTime)
                         {
                             datetimerange.Valid = true;
-                            datetimerange.StartTime = objEventData.EventDataEntries[0].EventTime;
+                            datetimerange.StartTime = objEventDataBlock.EventDataEntries[0].EventTime;
                         }
-                        if (objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1].EventTime > datetimerange.EndTime)
+                        if (objEventDataBlock.EventDataEntries[objEventDataBlock.EventDataEntries.Count - 1].EventTime > datetimerange.EndTime)
                         {
                             datetimerange.Valid = true;
-                            datetimerange.EndTime = objEventData.EventDataEntries[objEventData.EventDataEntries.Count - 1].EventTime;
+                            datetimerange.EndTime = objEventDataBlock.EventDataEntries[objEventDataBlock.EventDataEntries.Count - 1].EventTime;
                         }
 
                         EventDataBlock objReadBackData = objMasterEv.GetEventDataBlock(EventDataBlockTypes.NONE,"");
@@ -3384,33 +3384,33 @@ namespace DalleRex.DataBaseLibrary
 
             if (objEvents != null)
             {
-                foreach (EventDataBlock objEventData in objEvents.EventDataBlocks)
+                foreach (EventDataBlock objEventDataBlock in objEvents.EventDataBlocks)
                 {
-                    string strTemp = "";
-                    if (objEventData.Type == EventDataBlockTypes.NONE)
+                    string strNodeName = "";
+                    if (objEventDataBlock.Type == EventDataBlockTypes.NONE)
                     {
                         //This Section of code adds backwards compatibility to the way sites store nodeA and nodeB events.
-                        strChannel = (objEventData.ExtraParameters.ContainsKey("Channel")) ? objEventData.ExtraParameters["Channel"] : "";
-                        strTemp = strDescription;
+                        strChannel = (objEventDataBlock.ExtraParameters.ContainsKey("Channel")) ? objEventDataBlock.ExtraParameters["Channel"] : "";
+                        strNodeName = strDescription;
                     }
                     else
                     {
-                        strChannel = (objEventData.ExtraParameters.ContainsKey("Channel")) ? objEventData.ExtraParameters["Channel"] : "";
+                        strChannel = (objEventDataBlock.ExtraParameters.ContainsKey("Channel")) ? objEventDataBlock.ExtraParameters["Channel"] : "";
                         // Typed blocks are named "<type> <description> <channel>". Untyped blocks
                         // use the plain description.
-                        strTemp = string.Format("{0} {1} {2}", objEventData.TypeDescription, strDescription, strChannel);
+                        strNodeName = string.Format("{0} {1} {2}", objEventDataBlock.TypeDescription, strDescription, strChannel);
                     }
-                    PWObject tempObject = FindObject(strTemp, ObjectType.EventData, objPWSiteObject, false);
-                    if (tempObject == null)
+                    PWObject objEventNode = FindObject(strNodeName, ObjectType.EventData, objPWSiteObject, false);
+                    if (objEventNode == null)
                     {
-                        tempObject = AddPWObject(strTemp, CommonData.ObjectType.EventData, objPWSiteObject, false);
+                        objEventNode = AddPWObject(strNodeName, CommonData.ObjectType.EventData, objPWSiteObject, false);
                     }
-                    if (tempObject != null)
+                    if (objEventNode != null)
                     {
                         // Type and channel are stored on the node so removal and date lookup can
                         // find the matching block.
-                        tempObject.CustomValues["EventDataType"] = objEventData.Type;
-                        tempObject.CustomValues["Channel"] = strChannel;
+                        objEventNode.CustomValues["EventDataType"] = objEventDataBlock.Type;
+                        objEventNode.CustomValues["Channel"] = strChannel;
                     }
                 }
             }
@@ -3676,13 +3676,13 @@ namespace DalleRex.DataBaseLibrary
         }
 
         #endregion
-        #region FormatLoggingFuncitonType
+        #region FormatLoggingFunctionType
 
         private void FormatLoggedDataType(LoggingFunction objLoggedData)
         {
             try
             {
-                string strFullName = "";
+                string strSuffix = "";
                 if (objLoggedData.Name.Length > 0)
                 {
                     // The suffix is whatever follows the last letter of the name. For example,
@@ -3694,7 +3694,7 @@ namespace DalleRex.DataBaseLibrary
                     }
                     if (n >= 0)
                     {
-                        strFullName = objLoggedData.Name.Substring(n + 1, objLoggedData.Name.Length - n - 1);
+                        strSuffix = objLoggedData.Name.Substring(n + 1, objLoggedData.Name.Length - n - 1);
                     }
 
                 }
@@ -3707,12 +3707,12 @@ namespace DalleRex.DataBaseLibrary
                     // loaded and then deleted. A virtual site's logs lie in its real site's folder.
                     string strSiteFolder = this.GetDirectoryPath(objLogger);
                     string strRenamePath = Path.Combine(strSiteFolder, objLoggedData.FullDescription) + DATA_FILE_EXT;
-                    objLoggedData.Name = objLoggedData.Type.ToString() + strFullName;
+                    objLoggedData.Name = objLoggedData.Type.ToString() + strSuffix;
                     this.RenamePWObject(objLogger, objLoggedData.FullDescription, true);
-                    PWObject sitePath = this.Manager.FindSiteFromChild(objLogger);
-                    if (sitePath != null && sitePath.IsReferenced)
+                    PWObject objSitePWObject = this.Manager.FindSiteFromChild(objLogger);
+                    if (objSitePWObject != null && objSitePWObject.IsReferenced)
                     {
-                        sitePath = sitePath.ReferencedParent;
+                        objSitePWObject = objSitePWObject.ReferencedParent;
                     }
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.XmlResolver = null;
@@ -3728,7 +3728,7 @@ namespace DalleRex.DataBaseLibrary
                         // new name.
                         File.Delete(strRenamePath);
                         xDoc.Save(Path.Combine(strSiteFolder, objLoggedData.FullDescription) + DATA_FILE_EXT);
-                        if (sitePath != null)
+                        if (objSitePWObject != null)
                         {
                             this.Manager.RemovePWObject(objLogger,"");
                             if (this.OnRemovePWObjectEventHandler != null)
@@ -3737,13 +3737,13 @@ namespace DalleRex.DataBaseLibrary
                             }
                             // The site's children, its virtual sites' logs and its references to
                             // them are cleared and reloaded from disk to rebuild the renamed node.
-                            foreach (PWObject objVirtualSite in sitePath.ReferencedChildren)
+                            foreach (PWObject objVirtualSite in objSitePWObject.ReferencedChildren)
                             {
                                 objVirtualSite.Select(pw => pw.DataObjectType == ObjectType.LoggingFunction, false).ForEach(pw => objVirtualSite.Children.Remove(pw));
                             }
-                            sitePath.ReferencedChildren.Clear();
-                            sitePath.Children.Clear();
-                            this.LoadSiteChildren(sitePath, this.m_eSortType);
+                            objSitePWObject.ReferencedChildren.Clear();
+                            objSitePWObject.Children.Clear();
+                            this.LoadSiteChildren(objSitePWObject, this.m_eSortType);
                         }
                         ModelessMessageBox.Show(DalleRex.DataBaseLibrary.Language.srDataFormatedSuccessfully, DalleRex.DataBaseLibrary.Language.srFormatDataType, MessageBoxButtons.OK, 
                             MessageBoxIcon.None, MessageBoxDefaultButton.Button1);

@@ -248,15 +248,15 @@ namespace DalleRex.DataBaseLibrary
         // Remove object from a data object 
         public bool RemovePWObjectFromManager ( PWObject a_objPWObject )
         {
-            bool bAdded = false;
+            bool bRemoved = false;
 
             // Don't remove objects that dont exist
             if ( ObjectExists ( a_objPWObject ) )
             {	
                 a_objPWObject.Parent.Children.Remove ( a_objPWObject );
-                bAdded = true;
+                bRemoved = true;
             }
-            return bAdded;
+            return bRemoved;
         }
 
         public bool RemovePWObject ( PWObject pwObject, String strPath )
@@ -360,13 +360,13 @@ namespace DalleRex.DataBaseLibrary
             // Contain all sites that have a phone number
             ArrayList arrSites =new ArrayList();
 
-            foreach ( PWObject object1 in Sites )
+            foreach ( PWObject site in Sites )
             {
 
 				// Each stored number is parsed with the caller's dialing code so both sides
 				// produce comparable international numbers.
-				if ( new PhoneNumber( object1.PhoneNumber ) { SelectedDialingCode = phoneNumber.SelectedDialingCode }.InternationalNumber == phoneNumber.InternationalNumber)
-					arrSites.Add ( object1 );
+				if ( new PhoneNumber( site.PhoneNumber ) { SelectedDialingCode = phoneNumber.SelectedDialingCode }.InternationalNumber == phoneNumber.InternationalNumber)
+					arrSites.Add ( site );
             }
             return arrSites;
         }
@@ -446,11 +446,11 @@ namespace DalleRex.DataBaseLibrary
                         {
                             if (childnode.Name == "Site")
                             {
-                                System.Xml.XmlNode Node1 = childnode["LoggerConfig"];
-                                if (Node1 == null)
+                                System.Xml.XmlNode loggerConfigNode = childnode["LoggerConfig"];
+                                if (loggerConfigNode == null)
                                     break;
 
-                                System.Xml.XmlAttribute attribute = Node1.Attributes["SerialNumber"];
+                                System.Xml.XmlAttribute attribute = loggerConfigNode.Attributes["SerialNumber"];
 
                                 if (attribute == null)
                                     break;
@@ -512,11 +512,11 @@ namespace DalleRex.DataBaseLibrary
                                 {
                                     if (childnode.Name == "Site")
                                     {
-                                        System.Xml.XmlNode Node1 = childnode["LoggerConfig"];
-                                        if (Node1 == null)
+                                        System.Xml.XmlNode loggerConfigNode = childnode["LoggerConfig"];
+                                        if (loggerConfigNode == null)
                                             break;
 
-                                        System.Xml.XmlAttribute attribute = Node1.Attributes["PhoneNumber"];
+                                        System.Xml.XmlAttribute attribute = loggerConfigNode.Attributes["PhoneNumber"];
 
                                         if (attribute == null)
                                             break;

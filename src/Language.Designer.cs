@@ -389,9 +389,9 @@ namespace DalleRex.DataBaseLibrary
             }
         }
         
-        internal static string srUnabkeToCreateDirectory {
+        internal static string srUnableToCreateDirectory {
             get {
-                return ResourceManager.GetString("srUnabkeToCreateDirectory", resourceCulture);
+                return ResourceManager.GetString("srUnableToCreateDirectory", resourceCulture);
             }
         }
         

@@ -119,9 +119,9 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
             }
         }
         
-        internal static string srSeriallNumber {
+        internal static string srSerialNumber {
             get {
-                return ResourceManager.GetString("srSeriallNumber", resourceCulture);
+                return ResourceManager.GetString("srSerialNumber", resourceCulture);
             }
         }
         

@@ -45,7 +45,7 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
             {
                 new Field(FieldType.LoggerType, DynamicGroupsLanguage.srLoggerType),
                 new Field(FieldType.PhoneNumber, DynamicGroupsLanguage.srPhoneNumber),
-                new Field(FieldType.SerialNumber, DynamicGroupsLanguage.srSeriallNumber),
+                new Field(FieldType.SerialNumber, DynamicGroupsLanguage.srSerialNumber),
                 new Field(FieldType.SiteID, DynamicGroupsLanguage.srSiteID),
                 new Field(FieldType.SiteName, DynamicGroupsLanguage.srSiteName)
             };            

@@ -309,14 +309,14 @@ namespace DalleRex.DataBaseLibrary.DynamicGroups
             // The search uses reference equality, matches only the first hit, and looks only at
             // this level. Children are searched first, and right-hand statements are searched only
             // if no child matches. Nested statements are not searched.
-            StatementOperation stateOp = m_childstatements.Find(delegate(StatementOperation stateOp1) { return stateOp1.Statement == statement; });
+            StatementOperation stateOp = m_childstatements.Find(delegate(StatementOperation childOp) { return childOp.Statement == statement; });
             if (stateOp != null)
             {
                 success = m_childstatements.Remove(stateOp);
             }
             else
             {
-                stateOp = m_righthandstatements.Find(delegate(StatementOperation stateOp2) { return stateOp2.Statement == statement; });
+                stateOp = m_righthandstatements.Find(delegate(StatementOperation rightHandOp) { return rightHandOp.Statement == statement; });
                 if (stateOp != null)
                 {
                     success = m_righthandstatements.Remove(stateOp);
