@@ -43,7 +43,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J3_J7_imported_logged_data_is_stored_merged_and_read_back()
+        public void Imported_logged_data_is_stored_merged_and_read_back()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -71,7 +71,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J3_blank_site_names_make_new_sites_and_virtual_data_goes_to_the_named_site()
+        public void Blank_site_names_make_new_sites_and_virtual_data_goes_to_the_named_site()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -88,7 +88,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J7_a_virtual_site_reads_the_data_of_the_site_it_refers_to()
+        public void A_virtual_site_reads_the_data_of_the_site_it_refers_to()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -106,7 +106,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J4_J8_events_are_stored_merged_by_block_and_read_back()
+        public void Events_are_stored_merged_by_block_and_read_back()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -152,7 +152,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J5_object_data_is_stored_as_a_data_node_and_reads_back()
+        public void Object_data_is_stored_as_a_data_node_and_reads_back()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -168,7 +168,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J5_object_data_for_a_new_site_is_in_the_tree_after_a_reopen()
+        public void Object_data_for_a_new_site_is_in_the_tree_after_a_reopen()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

@@ -9,7 +9,7 @@ namespace DalleRex.Tests
     public class LookUpJobTests
     {
         [Fact]
-        public void J18_sites_are_looked_up_by_their_details()
+        public void Sites_are_looked_up_by_their_details()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

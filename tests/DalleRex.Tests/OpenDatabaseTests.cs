@@ -24,7 +24,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J1_host_opens_a_database_folder()
+        public void Host_opens_a_database_folder()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -57,7 +57,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J1_a_dot_in_the_folder_path_or_a_site_s_name_keeps_the_virtual_site_s_logs_under_it()
+        public void A_dot_in_the_folder_path_or_a_site_s_name_keeps_the_virtual_site_s_logs_under_it()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -82,7 +82,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public async Task J1_a_log_without_a_site_element_and_a_second_event_file_load_without_hanging()
+        public async Task A_log_without_a_site_element_and_a_second_event_file_load_without_hanging()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -99,7 +99,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J1_a_missing_structure_file_is_written_and_a_corrupt_one_backed_up()
+        public void A_missing_structure_file_is_written_and_a_corrupt_one_backed_up()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -121,7 +121,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J16_property_page_tests_the_mask_and_saves_it_to_the_folder()
+        public void Property_page_tests_the_mask_and_saves_it_to_the_folder()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -154,7 +154,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J17_backup_panel_edits_the_backup()
+        public void Backup_panel_edits_the_backup()
         {
             Backup objBackup = new Backup();
             objBackup.BackUpDirectory = "/backups";

@@ -27,7 +27,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J11_logged_data_and_events_are_handed_to_the_named_plug_in()
+        public void Logged_data_and_events_are_handed_to_the_named_plug_in()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -59,7 +59,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J12_a_function_takes_the_name_of_its_type()
+        public void A_function_takes_the_name_of_its_type()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -87,7 +87,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J12_a_virtual_site_s_function_is_formatted_in_its_real_site_s_folder()
+        public void A_virtual_site_s_function_is_formatted_in_its_real_site_s_folder()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -110,7 +110,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J14_a_handheld_site_is_copied_into_the_database()
+        public void A_handheld_site_is_copied_into_the_database()
         {
             using (TestDatabase objTest = new TestDatabase())
             using (TestDatabase objDevice = new TestDatabase())
@@ -178,7 +178,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J15_the_database_moves_and_its_location_is_kept_in_the_registry()
+        public void The_database_moves_and_its_location_is_kept_in_the_registry()
         {
             using (TestDatabase objTest = new TestDatabase())
             using (TestDatabase objNewFolder = new TestDatabase())
@@ -208,7 +208,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J19_the_regular_node_check_walks_the_tree_until_stopped()
+        public void The_regular_node_check_walks_the_tree_until_stopped()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

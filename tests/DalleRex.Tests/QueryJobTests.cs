@@ -11,7 +11,7 @@ namespace DalleRex.Tests
     public class QueryJobTests
     {
         [Fact]
-        public void J10_answers_match_the_tree_and_the_files()
+        public void Answers_match_the_tree_and_the_files()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

@@ -38,7 +38,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J6_a_setup_takes_its_site_details_from_another_site_holding_them()
+        public void A_setup_takes_its_site_details_from_another_site_holding_them()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -69,7 +69,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J6_setups_are_read_back_through_each_overload()
+        public void Setups_are_read_back_through_each_overload()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -99,7 +99,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J6_virtual_setups_link_the_virtual_site_both_ways()
+        public void Virtual_setups_link_the_virtual_site_both_ways()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -129,7 +129,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J6_a_setup_without_a_site_name_is_refused()
+        public void A_setup_without_a_site_name_is_refused()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

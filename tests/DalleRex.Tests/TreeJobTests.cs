@@ -14,7 +14,7 @@ namespace DalleRex.Tests
     public class TreeJobTests
     {
         [Fact]
-        public void J2_saved_tree_and_views_read_back_the_same()
+        public void Saved_tree_and_views_read_back_the_same()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -33,7 +33,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J9_tree_edits_move_folders_and_files()
+        public void Tree_edits_move_folders_and_files()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -70,7 +70,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J9_a_renamed_virtual_site_keeps_its_logs_in_its_real_site_s_folder()
+        public void A_renamed_virtual_site_keeps_its_logs_in_its_real_site_s_folder()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -90,7 +90,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J9_a_sub_group_may_take_the_name_of_a_sub_group_in_another_group()
+        public void A_sub_group_may_take_the_name_of_a_sub_group_in_another_group()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -105,7 +105,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J9_derived_site_keeps_its_flag_across_rename_and_reload()
+        public void Derived_site_keeps_its_flag_across_rename_and_reload()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -123,7 +123,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J9_names_and_moves_the_tree_does_not_allow_are_refused()
+        public void Names_and_moves_the_tree_does_not_allow_are_refused()
         {
             using (TestDatabase objTest = new TestDatabase())
             {

@@ -23,7 +23,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J13_views_match_their_statements_and_are_saved()
+        public void Views_match_their_statements_and_are_saved()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -72,7 +72,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J13_a_child_statement_keeps_its_right_hand_statements_after_a_reopen()
+        public void A_child_statement_keeps_its_right_hand_statements_after_a_reopen()
         {
             using (TestDatabase objTest = new TestDatabase())
             {
@@ -93,7 +93,7 @@ namespace DalleRex.Tests
         }
 
         [Fact]
-        public void J13_every_operation_has_a_plain_and_an_inverse_form()
+        public void Every_operation_has_a_plain_and_an_inverse_form()
         {
             foreach (OperationType eType in Enum.GetValues(typeof(OperationType)))
             {
