@@ -3212,10 +3212,10 @@ namespace DalleRex.DataBaseLibrary
                         // Extension sorting compares the file's own two-part extension, whatever
                         // dots the name before it holds, with the operands swapped, so the order
                         // is descending.
-                        string f1 = Path.GetExtension(Path.GetFileNameWithoutExtension(FileName)) + Path.GetExtension(FileName);
-                        string f2 = Path.GetExtension(Path.GetFileNameWithoutExtension((obj as DataFile).FileName)) + Path.GetExtension((obj as DataFile).FileName);
+                        string strThisExtension = Path.GetExtension(Path.GetFileNameWithoutExtension(FileName)) + Path.GetExtension(FileName);
+                        string strOtherExtension = Path.GetExtension(Path.GetFileNameWithoutExtension((obj as DataFile).FileName)) + Path.GetExtension((obj as DataFile).FileName);
                         // For example, ".setup.xml" sorts before ".log.xml".
-                        retVal = string.Compare(f2, f1);
+                        retVal = string.Compare(strOtherExtension, strThisExtension);
                         break;
                     default:
 

@@ -8,8 +8,8 @@ namespace DalleRex.DataBaseLibrary
 {
 	#region Delegates
 	/// <summary>
-	/// Called for each node by DataBase.RecurseObjects, with isStart true before the node's
-	/// children and false after them; a non-null result ends the walk.
+	/// Called for each node by DataBase.RecurseObjects, with bPWObjectStart true before the
+	/// node's children and false after them; a non-null result ends the walk.
 	/// </summary>
 	public delegate PWObject RecurseObjectsHandler(PWObject a_objPWObject, object a_objData, bool bPWObjectStart);
 
