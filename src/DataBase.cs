@@ -45,7 +45,7 @@ namespace DalleRex.DataBaseLibrary
         private const string SITEIDMASKENABLED_ATTRIBUTENAME = "MaskEnabled";
         private const string SITEIDMASK_ATTRIBUTENAME = "Mask";
 		public const string ILLEGAL_CHARS = @"\/:*?""<>|@,!";
-		private const string m_Location = "Location";
+		private const string LOCATION_VALUENAME = "Location";
 		public const string EXPORT_CONFIG_SECTION = "Export";
 		public const string XML_EXT = ".xml";
 		public const string DATA_FILE_EXT = ".log.xml";
@@ -336,7 +336,7 @@ namespace DalleRex.DataBaseLibrary
 				else
 				{
 					// If the key exists but holds no Location value, this yields null.
-					strDataBaseLoc = (string)subKey.GetValue(m_Location);
+					strDataBaseLoc = (string)subKey.GetValue(LOCATION_VALUENAME);
 				}
 				return strDataBaseLoc;
 			} 
@@ -359,11 +359,11 @@ namespace DalleRex.DataBaseLibrary
 
 			return this;
 		}
-		private string RegSetDataBaseLocation(string a_strDbLoc, string a_strVal)
+		private string RegSetDataBaseLocation(string a_strRegDir, string a_strLocation)
 		{
 			RegistryKey key = Registry.CurrentUser;
 			RegistryKey software = key.OpenSubKey("SOFTWARE", true);
-			string regsubdir = a_strDbLoc;
+			string regsubdir = a_strRegDir;
 			// The subkey is created under HKCU\SOFTWARE, so a leading "SOFTWARE\" is cut. For
 			// example, "SOFTWARE\Valmebex\DalleRex\DataBase" drops its first "SOFTWARE".Length +
 			// 1 = 9 characters and becomes "Valmebex\DalleRex\DataBase".
@@ -372,9 +372,9 @@ namespace DalleRex.DataBaseLibrary
 				regsubdir = regsubdir.Substring("SOFTWARE".Length+1);
 			}
 			RegistryKey retKey = software.CreateSubKey(regsubdir);
-			retKey.SetValue(m_Location, a_strVal);
+			retKey.SetValue(LOCATION_VALUENAME, a_strLocation);
 			// The value is returned as read back from the registry, not as passed in.
-			return (string)retKey.GetValue(m_Location);
+			return (string)retKey.GetValue(LOCATION_VALUENAME);
 		}
 
         public void SaveCEFileStructure()
@@ -524,20 +524,19 @@ namespace DalleRex.DataBaseLibrary
                     pdaPWObject.DataObjectType == ObjectType.Log ||
                     pdaPWObject.DataObjectType == ObjectType.MediaFile)
                 {
-                    // The "source" is the PC path and the "target" is the device path. They are
-                    // passed to CopyFileFromDevice in that order.
-                    string strSourcePath = Path.Combine(pcPath, pdaPWObject.FileInfo.FileName);
-                    string strTargetPath = Path.Combine(pdaPath, pdaPWObject.FileInfo.FileName);
+                    // CopyFileFromDevice takes the PC path first and the device path second.
+                    string strPCPath = Path.Combine(pcPath, pdaPWObject.FileInfo.FileName);
+                    string strDevicePath = Path.Combine(pdaPath, pdaPWObject.FileInfo.FileName);
 
                     if (pdaPWObject.DataObjectType == ObjectType.SetupFile)
                     {
                         // Setup files are copied with the overwrite flag set. Logs and media use
                         // the plain overload.
-                        blnSuccess = m_objRapi.CopyFileFromDevice(strSourcePath, strTargetPath, true);
+                        blnSuccess = m_objRapi.CopyFileFromDevice(strPCPath, strDevicePath, true);
                     }
                     else
                     {
-                        blnSuccess = m_objRapi.CopyFileFromDevice(strSourcePath, strTargetPath);
+                        blnSuccess = m_objRapi.CopyFileFromDevice(strPCPath, strDevicePath);
                     }
                     if (blnSuccess)
                     {
